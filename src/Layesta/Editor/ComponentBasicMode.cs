@@ -1,0 +1,12 @@
+/*
+ * Basic component editing state: Idle by default, then Work or Create.
+ */
+namespace Layesta.Editor
+{
+    public enum ComponentBasicMode
+    {
+        Idle,
+        Work,
+        Create,
+    }
+}

@@ -1,0 +1,4 @@
+public class ObjectWrap<T>
+{
+    public T Reference;
+}
