@@ -15,7 +15,7 @@ public class LayestaCoopClient : MonoBehaviour
 {
     public const int MulticastingPort = 11451;
     public const int ProxyPort = 41919;
-    public const string MulticastingAddress = "225.114.51.4";
+    public static readonly string MulticastingAddress = Environment.GetEnvironmentVariable("LAYESTA_MULTICAST_ADDRESS") ?? "225.114.51.4";
 
     private static LayestaCoopClient instance;
     private volatile bool working = true;
@@ -94,7 +94,8 @@ public class LayestaCoopClient : MonoBehaviour
             deviceName = SystemInfo.deviceModel;
 
             raiseLayestaSocket.Bind(new IPEndPoint(IPAddress.Any, 0));
-            raiseLayestaSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse(MulticastingAddress), IPAddress.Any));
+            if ((IPAddress.Parse(MulticastingAddress).GetAddressBytes()[0] & 0xF0) == 0xE0)
+                raiseLayestaSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse(MulticastingAddress), IPAddress.Any));
 
             listener.Server.ReceiveTimeout = 1000;
 

@@ -1,0 +1,238 @@
+// Stand-in of Unity's static services: Time, Application, Debug, PlayerPrefs, Screen, SystemInfo, Resources
+// and the scene manager. Settings come from environment variables (see the README). Not the real engine.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static float deltaTimeStep = Settings.Float("LAYESTA_FRAME_SECONDS", 1f / 60f);
+        static double now;
+        public static float time => (float)now;
+        public static float timeSinceLevelLoad => (float)(now - SceneManagement.SceneManager.loadedAt);
+        public static float deltaTime => deltaTimeStep * timeScale;
+        public static float unscaledDeltaTime => deltaTimeStep;
+        public static float unscaledTime => (float)now;
+        public static float smoothDeltaTime => deltaTime;
+        public static float realtimeSinceStartup => (float)now;
+        public static float timeScale = 1f;
+        public static int frameCount { get; private set; }
+        internal static void Advance() { frameCount++; now += deltaTimeStep; }
+        internal static void Reset() { now = 0; frameCount = 0; timeScale = 1f; }
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        public static RuntimePlatform platform => (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), Settings.String("LAYESTA_PLATFORM", "Android"));
+        public static string persistentDataPath => Folder("LAYESTA_PERSISTENT_PATH", "persistent");
+        public static string temporaryCachePath => Folder("LAYESTA_CACHE_PATH", "cache");
+        public static string streamingAssetsPath => Folder("LAYESTA_STREAMING_ASSETS_PATH", "streaming");
+        public static string dataPath => Folder("LAYESTA_DATA_PATH", "data");
+        public static string version => Settings.String("LAYESTA_VERSION", "1.0.0");
+        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
+        public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
+        public static int targetFrameRate = -1;
+        public static bool runInBackground;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>The URLs the game asked the system to open, in order (the stand-in opens nothing).</summary>
+        public static readonly List<string> OpenedUrls = new List<string>();
+
+        internal static string Folder(string key, string name)
+        {
+            var path = Settings.String(key, Path.Combine(Settings.String("LAYESTA_HOME", Path.Combine(Path.GetTempPath(), "layesta")), name));
+            Directory.CreateDirectory(path);
+            return path.Replace('\\', '/');
+        }
+        public static void OpenURL(string url)
+        {
+            OpenedUrls.Add(url);
+            Debug.Log("OpenURL: " + url);
+        }
+        public static void Quit() => Player.Broadcast("OnApplicationQuit");
+        internal static void Log(string condition, string stackTrace, LogType type)
+        {
+            Console.Error.WriteLine("[" + type + "] " + condition);
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+        internal static void ResetEvents() { logMessageReceived = null; OpenedUrls.Clear(); }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Log);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogWarning(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Warning);
+        public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Error);
+        public static void LogException(Exception exception) =>
+            Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+        public static void Assert(bool condition) { if (!condition) Application.Log("Assertion failed", "", LogType.Assert); }
+    }
+
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> values;
+        static string loadedFrom;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values == null || loadedFrom != FilePath)
+                {
+                    loadedFrom = FilePath;
+                    values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
+                }
+                return values;
+            }
+        }
+        static void Set(string key, object value) { Values[key] = value; Save(); }
+        public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static void SetString(string key, string value) => Set(key, value);
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is long l ? (int)l : Values.TryGetValue(key, out v) && v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && (v is double || v is float || v is long) ? Convert.ToSingle(v) : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+        /// <summary>Forgets the values read, so the next read comes from the file again (a restart).</summary>
+        public static void Reload() => values = null;
+    }
+
+    public struct Resolution
+    {
+        public int width, height, refreshRate;
+        public override string ToString() => width + " x " + height;
+    }
+    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    public static class Screen
+    {
+        static int? w, h;
+        public static int width => w ?? Settings.Int("LAYESTA_SCREEN_WIDTH", 1920);
+        public static int height => h ?? Settings.Int("LAYESTA_SCREEN_HEIGHT", 1080);
+        public static float dpi => 320f;
+        public static bool fullScreen = true;
+        public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
+        public static bool autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true, autorotateToPortrait, autorotateToPortraitUpsideDown;
+        public static int sleepTimeout = SleepTimeout.SystemSetting;
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        /// <summary>The safe area: LAYESTA_SAFE_AREA as "x,y,width,height", else the whole screen.</summary>
+        public static Rect safeArea
+        {
+            get
+            {
+                var s = Settings.String("LAYESTA_SAFE_AREA", null);
+                if (s == null) return new Rect(0, 0, width, height);
+                var p = Array.ConvertAll(s.Split(','), x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture));
+                return new Rect(p[0], p[1], p[2], p[3]);
+            }
+        }
+        public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
+        internal static void Reset() { w = h = null; }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceModel => Settings.String("LAYESTA_DEVICE_MODEL", "Stand-in Device");
+        public static string deviceUniqueIdentifier => Environment.MachineName;
+        public static string operatingSystem => Environment.OSVersion.ToString();
+    }
+
+    public static class Resources
+    {
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+    }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class Header : Attribute { public Header(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class Tooltip : Attribute { public Tooltip(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class Range : Attribute { public Range(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class Multiline : Attribute { public Multiline() { } public Multiline(int lines) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class TextArea : Attribute { public TextArea() { } public TextArea(int min, int max) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenu : Attribute { public string fileName, menuName; public int order; }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public string name { get; set; }
+        public bool isLoaded => true;
+    }
+    public enum LoadSceneMode { Single, Additive }
+
+    public static class SceneManager
+    {
+        static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+        static string active = "";
+        static string pending;
+        static AsyncOperation pendingOperation;
+        internal static double loadedAt;
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        /// <summary>Registers what loading a scene builds (the host's part: scenes are not assets here).</summary>
+        public static void Register(string name, Action build) => builders[name] = build;
+        public static Scene GetActiveScene() => new Scene { name = active };
+        public static int sceneCount => 1;
+
+        public static AsyncOperation LoadSceneAsync(string name)
+        {
+            if (!builders.ContainsKey(name)) throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
+            pending = name;
+            var op = new AsyncOperation();
+            bool done = false;
+            op.doneWhen = () => done;
+            pendingOperation = op;
+            pendingDone = () => done = true;
+            return op;
+        }
+        static Action pendingDone;
+        public static void LoadScene(string name) => LoadSceneAsync(name);
+
+        /// <summary>Loads a scene at once (the host's first scene).</summary>
+        public static void LoadNow(string name)
+        {
+            foreach (var go in GameObject.All.ToArray())
+                if (go.transform.parent == null && !go.persistent && !go.destroyed) go.DestroySelf();
+            active = name;
+            loadedAt = Time.time;
+            Player.Build(builders[name]);
+            sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+        }
+
+        internal static void ProcessPending()
+        {
+            if (pending == null) return;
+            var name = pending;
+            var done = pendingDone;
+            pending = null;
+            pendingDone = null;
+            LoadNow(name);
+            done?.Invoke();
+        }
+        internal static void Reset() { active = ""; pending = null; pendingDone = null; sceneLoaded = null; loadedAt = 0; }
+    }
+}

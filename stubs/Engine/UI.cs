@@ -1,0 +1,249 @@
+// Stand-in of Unity's UI (UnityEngine.UI, UnityEngine.Events, Canvas, CanvasGroup) and TextMesh Pro (TMPro):
+// the components keep their values and fire their events when the host sets them. It draws nothing.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public abstract class UnityEventBase
+    {
+        internal abstract UnityEventBase Copy();
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+        internal override UnityEventBase Copy() { var e = (UnityEvent)MemberwiseClone(); e.listeners = new List<UnityAction>(listeners); return e; }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
+        internal override UnityEventBase Copy() { var e = (UnityEvent<T0>)MemberwiseClone(); e.listeners = new List<UnityAction<T0>>(listeners); return e; }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class Canvas : Behaviour
+    {
+        public int sortingOrder;
+        public bool overrideSorting;
+        public RenderMode renderMode;
+        public Camera worldCamera;
+        public float scaleFactor = 1f;
+    }
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+    }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+}
+
+namespace UnityEngine.UI
+{
+    public abstract class UIBehaviour : MonoBehaviour { }
+
+    public class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        public Material material;
+        public RectTransform rectTransform => transform as RectTransform;
+        public Canvas canvas => GetComponentInParent<Canvas>();
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
+        public void SetAllDirty() { }
+    }
+    public class MaskableGraphic : Graphic { }
+
+    public class Text : MaskableGraphic
+    {
+        string value = "";
+        public virtual string text { get => value; set => this.value = value ?? ""; }
+        public Font font;
+        public int fontSize = 14;
+        public float lineSpacing = 1f;
+        public bool supportRichText = true;
+        public TextAnchor alignment;
+        public FontStyle fontStyle;
+        public HorizontalWrapMode horizontalOverflow;
+        public VerticalWrapMode verticalOverflow;
+        public bool resizeTextForBestFit;
+        /// <summary>Glyphs of the stand-in's font are fontSize/2 wide (ideographs fontSize) and lines fontSize*1.15 high.</summary>
+        public float preferredWidth => MeasureWidth(value);
+        public float preferredHeight => MeasureHeight(value);
+        internal float MeasureWidth(string s)
+        {
+            float widest = 0;
+            foreach (var line in (s ?? "").Split('\n'))
+            {
+                float w = 0;
+                foreach (var ch in line) w += ch > 0x2E80 ? fontSize : fontSize * 0.5f;
+                widest = Math.Max(widest, w);
+            }
+            return widest;
+        }
+        internal float MeasureHeight(string s)
+        {
+            float width = rectTransform != null ? rectTransform.rect.width : 0f;
+            int lines = 0;
+            foreach (var line in (s ?? "").Split('\n'))
+            {
+                float w = MeasureWidth(line);
+                lines += width > 0 && w > width ? (int)Math.Ceiling(w / width) : 1;
+            }
+            return lines * fontSize * 1.15f * lineSpacing;
+        }
+    }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public Sprite overrideSprite;
+        public Type type;
+        public FillMethod fillMethod;
+        public float fillAmount = 1f;
+        public bool preserveAspect;
+        public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = sprite.rect.size; }
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+    }
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+        public bool IsInteractable() => interactable && enabled;
+    }
+
+    public class Button : Selectable
+    {
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        /// <summary>A click, as a tap on an interactable button gives.</summary>
+        public void Click() { if (IsInteractable() && gameObject.activeInHierarchy) onClick.Invoke(); }
+    }
+
+    public class Toggle : Selectable
+    {
+        bool on;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        public Graphic graphic;
+        public ToggleGroup group;
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        public bool isOn
+        {
+            get => on;
+            set { if (on == value) return; on = value; onValueChanged.Invoke(value); }
+        }
+        public void SetIsOnWithoutNotify(bool value) => on = value;
+    }
+    public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
+
+    public class Slider : Selectable
+    {
+        float current;
+        public float minValue = 0f, maxValue = 1f;
+        public bool wholeNumbers;
+        public SliderEvent onValueChanged = new SliderEvent();
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        public float value
+        {
+            get => current;
+            set
+            {
+                var v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (v == current) return;
+                current = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public float normalizedValue { get => Mathf.InverseLerp(minValue, maxValue, current); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
+        public void SetValueWithoutNotify(float input) { var v = Mathf.Clamp(input, minValue, maxValue); current = wholeNumbers ? Mathf.Round(v) : v; }
+    }
+
+    public class InputField : Selectable
+    {
+        string value = "";
+        public Text textComponent;
+        public Graphic placeholder;
+        public int characterLimit;
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        public string text
+        {
+            get => value;
+            set
+            {
+                var v = value ?? "";
+                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (v == this.value) return;
+                this.value = v;
+                if (textComponent != null) textComponent.text = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        /// <summary>The user finished typing: the end-edit event fires.</summary>
+        public void EndEdit() => onEndEdit.Invoke(value);
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public RectTransform viewport;
+        public float verticalNormalizedPosition = 1f, horizontalNormalizedPosition;
+        public Vector2 normalizedPosition;
+        public bool vertical = true, horizontal;
+    }
+    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
+    public class RectMask2D : UIBehaviour { }
+    public class LayoutElement : UIBehaviour { public float preferredHeight = -1, preferredWidth = -1, minHeight = -1, minWidth = -1; }
+    public class CanvasScaler : UIBehaviour { }
+}
+
+namespace TMPro
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public class TMP_Text : MaskableGraphic
+    {
+        string value = "";
+        public virtual string text { get => value; set => this.value = value ?? ""; }
+        public float fontSize = 36f;
+        public float alpha { get => color.a; set => color = new Color(color.r, color.g, color.b, value); }
+        public void SetText(string text) => this.text = text;
+        public void SetText(System.Text.StringBuilder text) => this.text = text.ToString();
+        public void SetText(string format, float arg0) => text = format.Replace("{0}", arg0.ToString());
+    }
+    public class TextMeshPro : TMP_Text { }
+    public class TextMeshProUGUI : TMP_Text { }
+}
