@@ -74,7 +74,7 @@ public class LayestaBillboard : MonoBehaviour
         }
 
         byte[] buff = null;
-        if (response.ErrorCode == ErrorCode.Nil && !string.IsNullOrWhiteSpace(response.Uri)) //是新版本
+        if (response.ErrorCode == ErrorCode.NotSet && !string.IsNullOrWhiteSpace(response.Uri)) //是新版本
         {
             buffer = new DownloadHandlerBuffer();
             web = new UnityWebRequest(response.Uri, "GET")

@@ -19,7 +19,7 @@ public class LytLocalizationManager : MonoBehaviour
         {
             switch (CurrentLanguage)
             {
-                case LanguageCode.Chinese:
+                case LanguageCode.简体中文:
                     return "zh";
                 case LanguageCode.English:
                     return "en";

@@ -132,7 +132,7 @@ public class LytResultDisplayer : MonoBehaviour
     {
         switch (LytLocalizationManager.Instance.CurrentLanguage)
         {
-            case Layesta.Localization.LanguageCode.EnUS:
+            case Layesta.Localization.LanguageCode.简体中文:
                 Application.OpenURL("https://afdian.net/@sampleauthor");
                 break;
             case Layesta.Localization.LanguageCode.English:

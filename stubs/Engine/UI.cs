@@ -87,31 +87,48 @@ namespace UnityEngine.UI
         public HorizontalWrapMode horizontalOverflow;
         public VerticalWrapMode verticalOverflow;
         public bool resizeTextForBestFit;
-        /// <summary>Glyphs of the stand-in's font are fontSize/2 wide (ideographs fontSize) and lines fontSize*1.15 high.</summary>
-        public float preferredWidth => MeasureWidth(value);
-        public float preferredHeight => MeasureHeight(value);
-        internal float MeasureWidth(string s)
+        public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(value, GetGenerationSettings(Vector2.zero));
+        public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(value, GetGenerationSettings(new Vector2(rectTransform != null ? rectTransform.rect.width : 0f, 0f)));
+        public float pixelsPerUnit => 1f;
+        public TextGenerator cachedTextGeneratorForLayout { get; } = new TextGenerator();
+        public TextGenerationSettings GetGenerationSettings(Vector2 extents) =>
+            new TextGenerationSettings { generationExtents = extents, fontSize = fontSize, lineSpacing = lineSpacing, font = font };
+    }
+
+    /// <summary>The stand-in's font: glyphs are fontSize/2 wide (ideographs fontSize) and lines fontSize*1.15 high;
+    /// a line wider than the extents' width wraps.</summary>
+    public class TextGenerator
+    {
+        public float GetPreferredWidth(string s, TextGenerationSettings settings)
         {
             float widest = 0;
-            foreach (var line in (s ?? "").Split('\n'))
-            {
-                float w = 0;
-                foreach (var ch in line) w += ch > 0x2E80 ? fontSize : fontSize * 0.5f;
-                widest = Math.Max(widest, w);
-            }
+            foreach (var line in (s ?? "").Split('\n')) widest = Math.Max(widest, LineWidth(line, settings.fontSize));
             return widest;
         }
-        internal float MeasureHeight(string s)
+        public float GetPreferredHeight(string s, TextGenerationSettings settings)
         {
-            float width = rectTransform != null ? rectTransform.rect.width : 0f;
+            float width = settings.generationExtents.x;
             int lines = 0;
             foreach (var line in (s ?? "").Split('\n'))
             {
-                float w = MeasureWidth(line);
+                float w = LineWidth(line, settings.fontSize);
                 lines += width > 0 && w > width ? (int)Math.Ceiling(w / width) : 1;
             }
-            return lines * fontSize * 1.15f * lineSpacing;
+            return lines * settings.fontSize * 1.15f * settings.lineSpacing;
         }
+        static float LineWidth(string line, int fontSize)
+        {
+            float w = 0;
+            foreach (var ch in line) w += ch > 0x2E80 ? fontSize : fontSize * 0.5f;
+            return w;
+        }
+    }
+    public struct TextGenerationSettings
+    {
+        public Vector2 generationExtents;
+        public int fontSize;
+        public float lineSpacing;
+        public Font font;
     }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum HorizontalWrapMode { Wrap, Overflow }

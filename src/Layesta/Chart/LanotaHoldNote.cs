@@ -147,7 +147,7 @@ namespace Layesta.Chart
         /// Reads the world position and rotation from HoldNoteGameObject, so that object must be
         /// assigned before this is called.
         /// </summary>
-        public (int, float, float, Vector3, Quaternion) Basic()
+        public (int type, float time, float degree, Vector3 position, Quaternion rotation) Basic()
         {
             var o = HoldNoteGameObject;
             return (Type, Time, Degree, o.transform.position, o.transform.rotation);

@@ -9,6 +9,7 @@ namespace Layesta.Gameplay
         Normal,
         Practice,
         Auto,
-        Lanotalium
+        Lanotalium,
+        Twitter
     }
 }

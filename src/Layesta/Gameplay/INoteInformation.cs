@@ -7,7 +7,7 @@ namespace Layesta.Gameplay
 {
     public interface INoteInformation
     {
-        (int, float, float, Vector3, Quaternion) Basic();
+        (int type, float time, float degree, Vector3 position, Quaternion rotation) Basic();
         float ComboDegree();
     }
 }
