@@ -31,6 +31,7 @@ namespace LayestaExample
   focus on|off                 the application gains or loses focus
   restart                      quit the game and start it again (saved files stay)
   print                        print the texts on screen
+  get Type.Member[.Member...]  print a value of the scene's component (fields and properties)
   scene                        print the active scene
   # ...                        a comment";
 
@@ -117,6 +118,7 @@ namespace LayestaExample
                     case "focus": Player.Broadcast("OnApplicationFocus", parts[1] == "on"); Player.Broadcast("OnApplicationPause", parts[1] != "on"); return "";
                     case "restart": Quit(); Start(); return "";
                     case "print": return Screen();
+                    case "get": return parts[1] + " = " + Get(parts[1]) + "\n";
                     case "scene": return "scene: " + SceneManager.GetActiveScene().name + "\n";
                     default: return "unknown command: " + parts[0] + " (try help)\n";
                 }
@@ -141,6 +143,23 @@ namespace LayestaExample
                 foreach (var c in go.GetComponents<Component>())
                     if (c.GetType().Name == typeName) return c;
             throw new ArgumentException("no " + typeName + " on screen");
+        }
+
+        /// <summary>A value reached from a live component by member names (public or not); lists are joined.</summary>
+        static string Get(string path)
+        {
+            var names = path.Split('.');
+            object v = Find(names[0]);
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var n in names.Skip(1))
+            {
+                var t = v.GetType();
+                var p = t.GetProperty(n, all);
+                v = p != null ? p.GetValue(v) : (t.GetField(n, all) ?? throw new ArgumentException("no member " + n + " in " + t.Name)).GetValue(v);
+                if (v == null || v is UnityEngine.Object o && !o) return "null";
+            }
+            return v is System.Collections.IEnumerable e && !(v is string) ? string.Join(", ", e.Cast<object>().Select(x => Convert.ToString(x, CultureInfo.InvariantCulture)))
+                : Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
         static object Field(string path)

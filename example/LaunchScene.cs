@@ -12,6 +12,7 @@ namespace LayestaExample
 {
     public static partial class Scenes
     {
+        [Scene("LytLaunch")]
         static void Launch()
         {
             if (LayestaSystem.Instance == null)

@@ -7,7 +7,8 @@ namespace LayestaExample
 {
     public static partial class Scenes
     {
-        static void Main()
+        [Scene("LytMain")]
+        static void MainMenu()
         {
             var canvas = Obj("Canvas");
             canvas.AddComponent<Canvas>();

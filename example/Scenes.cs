@@ -13,20 +13,25 @@ using UnityEngine.UI;
 
 namespace LayestaExample
 {
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class SceneAttribute : Attribute
+    {
+        public readonly string Name;
+        public SceneAttribute(string name) { Name = name; }
+    }
+
     public static partial class Scenes
     {
         /// <summary>The game's shipped data (string tables, built-in songs), copied beside the program.</summary>
         public static string DataFolder => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        /// <summary>Registers each method marked [Scene] as the builder of its scene.</summary>
         public static void RegisterAll()
         {
-            SceneManager.Register("LytLaunch", Launch);
-            SceneManager.Register("LytMain", Main);
-            foreach (var extra in Extra) extra();
+            foreach (var m in typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (m.GetCustomAttribute<SceneAttribute>() is SceneAttribute a)
+                    SceneManager.Register(a.Name, (Action)Delegate.CreateDelegate(typeof(Action), m));
         }
-
-        /// <summary>Registrations of the scenes written in other files.</summary>
-        static readonly List<Action> Extra = new List<Action>();
 
         public static GameObject Obj(string name, Transform parent = null)
         {

@@ -209,6 +209,7 @@ public class LayestaSystem : MonoBehaviour
     {
         try
         {
+            defaultResolution = new Resolution{width = Screen.width, height = Screen.height};
             if (!File.Exists(PreferencesFilePath))
             {
                 Preferences.Optimize();
@@ -223,7 +224,6 @@ public class LayestaSystem : MonoBehaviour
             }
             
             Preferences.Build = Version.Build;
-            defaultResolution = new Resolution{width = Screen.width, height = Screen.height};
             Screen.SetResolution(Mathf.RoundToInt(Preferences.ResolutionRatio / 10f * defaultResolution.width),
                 Mathf.RoundToInt(Preferences.ResolutionRatio / 10f * defaultResolution.height), true);
         }
@@ -280,7 +280,10 @@ public class LayestaSystem : MonoBehaviour
     {
         if (buildDatabaseCoroutine == null)
         {
-            buildDatabaseCoroutine = StartCoroutine(BuildSongDatabase());
+            // A build that ends within StartCoroutine has already cleared the field: keep it cleared.
+            var build = StartCoroutine(BuildSongDatabase());
+            if (!IsInitialized)
+                buildDatabaseCoroutine = build;
         }
     }
 

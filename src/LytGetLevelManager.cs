@@ -358,7 +358,7 @@ public class LytGetLevelManager : MonoBehaviour
     public void GoBack()
     {
         LayestaSystem.Instance.RebuildSongDatabase();
-        LytSceneUtility.Instance.LoadScene(LytSceneUtility.Instance.LastScene, waitUntil: () => LayestaSystem.Instance.IsInitialized);
+        LytSceneUtility.Instance.LoadScene(LytSceneUtility.Instance.LastScene, preWait: () => LayestaSystem.Instance.IsInitialized);
     }
 
     private void Update()

@@ -16,7 +16,8 @@ namespace UnityEngine
         {
             if (original is GameObject go) return CloneTree(go, parent);
             if (original is Component c) return CloneTree(c.gameObject, parent).GetComponent(c.GetType());
-            if (original is ScriptableObject || original is Material || original is Sprite || original is Texture)
+            if (original is Material m) return new Material(m);
+            if (original is ScriptableObject || original is Sprite || original is Texture)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 CopyFields(original, copy, new Dictionary<Object, Object>(), true);

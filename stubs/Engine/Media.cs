@@ -312,14 +312,14 @@ namespace UnityEngine
         /// <summary>An orthographic camera's mapping of world points to screen pixels.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
-            var local = position - transform.position;
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float unit = Screen.height / (2f * orthographicSize);
             return new Vector3(Screen.width / 2f + local.x * unit, Screen.height / 2f + local.y * unit, local.z);
         }
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             float unit = Screen.height / (2f * orthographicSize);
-            return transform.position + new Vector3((position.x - Screen.width / 2f) / unit, (position.y - Screen.height / 2f) / unit, position.z);
+            return transform.position + transform.rotation * new Vector3((position.x - Screen.width / 2f) / unit, (position.y - Screen.height / 2f) / unit, position.z);
         }
     }
 

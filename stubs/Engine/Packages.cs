@@ -113,6 +113,13 @@ namespace Unity.Burst
 namespace UnityEngine.Scripting
 {
     [AttributeUsage(AttributeTargets.All)] public sealed class PreserveAttribute : Attribute { }
+
+    /// <summary>Keeps the mode the game sets; .NET's collector is not switched off here.</summary>
+    public static class GarbageCollector
+    {
+        public enum Mode { Disabled = 0, Enabled = 1, Incremental = 2 }
+        public static Mode GCMode { get; set; } = Mode.Enabled;
+    }
 }
 
 namespace UnityEngine.Windows
