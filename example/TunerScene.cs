@@ -47,6 +47,9 @@ namespace LayestaExample
             gm.ChartSpeedSlider.minValue = 10; gm.ChartSpeedSlider.maxValue = 100;
             gm.ChartSpeedSlider.onValueChanged.AddListener(v => gm.OnChartSpeedChanged());
             gm.PausingCanvas.SetActive(false);
+            var coop = Add<LayestaCoopClient>("LayestaCoopClient", canvas.transform);
+            Wire(coop);
+            coop.ReceivingPanel.SetActive(false);
         }
     }
 }
