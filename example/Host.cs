@@ -30,7 +30,8 @@ namespace LayestaExample
   input Type.Field TEXT        type into an input field and end the edit
   focus on|off                 the application gains or loses focus
   restart                      quit the game and start it again (saved files stay)
-  print                        print the texts on screen
+  print                        print the texts and images on screen
+  audio                        print the playing sounds (clip, time, length, volume)
   get Type.Member[.Member...]  print a value of the scene's component (fields and properties)
   scene                        print the active scene
   # ...                        a comment";
@@ -120,6 +121,7 @@ namespace LayestaExample
                     case "print": return Screen();
                     case "get": return parts[1] + " = " + Get(parts[1]) + "\n";
                     case "scene": return "scene: " + SceneManager.GetActiveScene().name + "\n";
+                    case "audio": return Audio();
                     default: return "unknown command: " + parts[0] + " (try help)\n";
                 }
             }
@@ -203,6 +205,7 @@ namespace LayestaExample
                 {
                     var text = t is Text u ? u.text : t is TMPro.TMP_Text m ? m.text : "";
                     if (t.enabled && text.Length > 0 && Visible(t)) yield return Path(go) + ": " + text.Replace("\n", " / ");
+                    if (t is Image i && i.sprite != null && t.enabled && Visible(t)) yield return Path(go) + ": [image " + i.sprite.rect.width + "x" + i.sprite.rect.height + "]";
                 }
             }
         }
@@ -224,6 +227,17 @@ namespace LayestaExample
             var names = new List<string>();
             for (var t = go.transform; t != null; t = t.parent) names.Insert(0, t.name);
             return string.Join("/", names);
+        }
+
+        static string Audio()
+        {
+            var sb = new StringBuilder();
+            foreach (var a in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+                if (a.isPlaying)
+                    sb.Append(Path(a.gameObject)).Append(": ").Append(a.clip.name).Append(' ')
+                      .Append(a.time.ToString("F2", CultureInfo.InvariantCulture)).Append('/').Append(a.clip.length.ToString("F2", CultureInfo.InvariantCulture))
+                      .Append(" volume ").Append(a.volume.ToString("F2", CultureInfo.InvariantCulture)).Append('\n');
+            return sb.ToString();
         }
 
         public static string Screen()

@@ -28,7 +28,7 @@ namespace LayestaExample
             selecting.ListTransform = Obj("List", canvas.transform).transform;
             Wire(selecting);
             selecting.SongOperationPanel.SetActive(false);
-            selecting.SortModeText.text = "X↓";
+            selecting.SortModeText.text = "T↓";
             Label("PlayLabel", canvas.transform, "开始", "Play");
             Label("CustomizeLabel", canvas.transform, "自定义", "Customize");
             Label("GetLevelsLabel", canvas.transform, "获取谱面", "Get levels");
