@@ -12,11 +12,7 @@ namespace UnityEngine
         internal static float deltaTimeStep = Settings.Float("LAYESTA_FRAME_SECONDS", 1f / 60f);
         static double now;
         public static float time => (float)now;
-        public static float timeSinceLevelLoad => (float)(now - SceneManagement.SceneManager.loadedAt);
         public static float deltaTime => deltaTimeStep * timeScale;
-        public static float unscaledDeltaTime => deltaTimeStep;
-        public static float unscaledTime => (float)now;
-        public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => (float)now;
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
@@ -26,7 +22,6 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -36,13 +31,8 @@ namespace UnityEngine
         public static string persistentDataPath => Folder("LAYESTA_PERSISTENT_PATH", "persistent");
         public static string temporaryCachePath => Folder("LAYESTA_CACHE_PATH", "cache");
         public static string streamingAssetsPath => Folder("LAYESTA_STREAMING_ASSETS_PATH", "streaming");
-        public static string dataPath => Folder("LAYESTA_DATA_PATH", "data");
         public static string version => Settings.String("LAYESTA_VERSION", "1.0.0");
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         /// <summary>The URLs the game asked the system to open, in order (the stand-in opens nothing).</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -69,7 +59,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Log);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Warning);
         public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Error);
         public static void LogException(Exception exception) =>
@@ -97,7 +86,6 @@ namespace UnityEngine
         static void Set(string key, object value) { Values[key] = value; Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
@@ -114,7 +102,6 @@ namespace UnityEngine
         public override string ToString() => width + " x " + height;
     }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class Screen
@@ -122,12 +109,10 @@ namespace UnityEngine
         static int? w, h;
         public static int width => w ?? Settings.Int("LAYESTA_SCREEN_WIDTH", 1920);
         public static int height => h ?? Settings.Int("LAYESTA_SCREEN_HEIGHT", 1080);
-        public static float dpi => 320f;
         public static bool fullScreen = true;
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true, autorotateToPortrait, autorotateToPortraitUpsideDown;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         /// <summary>The safe area: LAYESTA_SAFE_AREA as "x,y,width,height", else the whole screen.</summary>
         public static Rect safeArea
         {
@@ -146,8 +131,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel => Settings.String("LAYESTA_DEVICE_MODEL", "Stand-in Device");
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
 
     public static class Resources
@@ -165,14 +148,10 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class Header : Attribute { public Header(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class Tooltip : Attribute { public Tooltip(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class Range : Attribute { public Range(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class Multiline : Attribute { public Multiline() { } public Multiline(int lines) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TextArea : Attribute { public TextArea() { } public TextArea(int min, int max) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenu : Attribute { public string fileName, menuName; public int order; }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -180,7 +159,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; set; }
-        public bool isLoaded => true;
     }
     public enum LoadSceneMode { Single, Additive }
 
@@ -189,14 +167,12 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static string active = "";
         static string pending;
-        static AsyncOperation pendingOperation;
         internal static double loadedAt;
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         /// <summary>Registers what loading a scene builds (the host's part: scenes are not assets here).</summary>
         public static void Register(string name, Action build) => builders[name] = build;
         public static Scene GetActiveScene() => new Scene { name = active };
-        public static int sceneCount => 1;
 
         public static AsyncOperation LoadSceneAsync(string name)
         {
@@ -205,7 +181,6 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             bool done = false;
             op.doneWhen = () => done;
-            pendingOperation = op;
             pendingDone = () => done = true;
             return op;
         }

@@ -41,16 +41,8 @@ namespace UnityEngine
         public static Touch[] touches => current;
         public static int touchCount => current.Length;
         public static Touch GetTouch(int index) => current[index];
-        public static bool touchSupported => true;
-        public static bool multiTouchEnabled = true;
-        public static Vector3 mousePosition => mouse;
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => released.Contains(key);
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetMouseButtonDown(int button) => pressed.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => released.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
-        public static bool anyKeyDown => pressed.Count > 0 || current.Any(t => t.phase == TouchPhase.Began);
         public static float GetAxis(string axisName)
         {
             if (axes.TryGetValue(axisName, out var v)) return v;
@@ -58,7 +50,6 @@ namespace UnityEngine
             if (axisName == "Vertical") return (held.Contains(KeyCode.UpArrow) || held.Contains(KeyCode.W) ? 1f : 0f) - (held.Contains(KeyCode.DownArrow) || held.Contains(KeyCode.S) ? 1f : 0f);
             return 0f;
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         // The host's side.
         public static void TouchDown(int id, Vector2 position) { fingers[id] = new Finger { position = position, last = position, down = true, began = true }; }
@@ -66,7 +57,6 @@ namespace UnityEngine
         public static void TouchUp(int id) { if (fingers.TryGetValue(id, out var f)) f.up = true; }
         public static void MouseDown(int button, Vector2 position) { mouse = position; queuedDown.Add(KeyCode.Mouse0 + button); }
         public static void MouseUp(int button) => queuedUp.Add(KeyCode.Mouse0 + button);
-        public static void MouseMove(Vector2 position) => mouse = position;
         public static void KeyDown(KeyCode key) => queuedDown.Add(key);
         public static void KeyUp(KeyCode key) => queuedUp.Add(key);
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;

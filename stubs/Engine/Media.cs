@@ -9,7 +9,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
-    public enum AudioType { UNKNOWN = 0, OGGVORBIS = 14, WAV = 20, MPEG = 13 }
 
     public class AudioClip : Object
     {
@@ -17,8 +16,6 @@ namespace UnityEngine
         public int frequency { get; internal set; } = 44100;
         public int channels { get; internal set; } = 2;
         public int samples => (int)(length * frequency);
-        internal float[] data;
-        public bool LoadAudioData() => true;
 
         /// <summary>A clip from MP3 bytes; its length is the decoded stream's duration.</summary>
         public static AudioClip FromMp3(byte[] bytes, string name = "")
@@ -53,8 +50,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         float position;
         bool isPlayingValue;
         public bool isPlaying => isPlayingValue;
@@ -63,7 +58,6 @@ namespace UnityEngine
             get => position;
             set => position = clip == null ? 0f : Mathf.Clamp(value, 0f, clip.length);
         }
-        public int timeSamples { get => (int)(position * (clip?.frequency ?? 44100)); set => time = value / (float)(clip?.frequency ?? 44100); }
 
         public void Play()
         {
@@ -72,14 +66,10 @@ namespace UnityEngine
             isPlayingValue = true;
             if (!playing.Contains(this)) playing.Add(this);
         }
-        public void PlayScheduled(double time) => Play();
-        public void PlayOneShot(AudioClip c) { }
         public void Pause() { isPlayingValue = false; playing.Remove(this); }
-        public void UnPause() => Play();
         public void Stop() { isPlayingValue = false; position = 0f; playing.Remove(this); }
         /// <summary>No device plays here: the spectrum of the silence the stand-in plays is all zeros.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
-        public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
 
         internal static void TickAll()
         {
@@ -100,17 +90,11 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
-        public TextureWrapMode wrapMode;
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
 
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         /// <summary>Reads the image's size from the file's bytes (PNG, JPEG, ...).</summary>
         public bool LoadImage(byte[] data, bool markNonReadable = false)
         {
@@ -127,21 +111,14 @@ namespace UnityEngine
                 return false;
             }
         }
-        public void Apply() { }
-        public byte[] EncodeToPNG() => new byte[0];
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public bool Create() => true;
         public void Release() { }
         public bool IsCreated() => true;
-        public static RenderTexture GetTemporary(int width, int height, int depth = 0) => new RenderTexture(width, height, depth);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public class Sprite : Object
@@ -149,17 +126,10 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name };
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
     }
 
-    public struct Bounds
-    {
-        public Vector3 center, size;
-        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-        public Vector3 extents => size * 0.5f;
-    }
 
     public class Shader : Object
     {
@@ -187,8 +157,6 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; values = new Dictionary<string, object>(source.values); name = source.name; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public int renderQueue;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetFloat(int id, float value) => values[Shader.NameOf(id)] = value;
         public void SetInt(string name, int value) => values[name] = (float)value;
@@ -207,12 +175,7 @@ namespace UnityEngine
         public int GetInt(int id) => (int)GetFloat(id);
         public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(int id) => GetColor(Shader.NameOf(id));
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Vector4 c ? c : Vector4.zero;
         public Texture GetTexture(string name) => values.TryGetValue(name, out var v) ? v as Texture : null;
-        public float[] GetFloatArray(string name) => values.TryGetValue(name, out var v) ? v as float[] : null;
-        public bool HasProperty(string name) => values.ContainsKey(name);
-        public void EnableKeyword(string keyword) => values["keyword:" + keyword] = 1f;
-        public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
     }
 
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
@@ -223,7 +186,6 @@ namespace UnityEngine
         Material instance;
         public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
         public Material sharedMaterial { get => shared; set { shared = value; instance = null; } }
         /// <summary>As in Unity, reading material makes the renderer's own copy of the shared one.</summary>
         public Material material
@@ -236,7 +198,6 @@ namespace UnityEngine
             set { shared = value; instance = value; }
         }
         public Material[] materials { get => new[] { material }; set => material = value.Length > 0 ? value[0] : null; }
-        public Material[] sharedMaterials { get => new[] { shared }; set => sharedMaterial = value.Length > 0 ? value[0] : null; }
         public bool isVisible => enabled && gameObject.activeInHierarchy;
     }
 
@@ -261,25 +222,19 @@ namespace UnityEngine
         public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
         public Color startColor = Color.white, endColor = Color.white;
         public bool useWorldSpace = true;
-        public AnimationCurve widthCurve;
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { if (positions.Length > points.Length) positionCount = positions.Length; Array.Copy(positions, points, positions.Length); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
     }
 
     public class ParticleSystem : Component
     {
         bool playingValue;
         public bool isPlaying => playingValue;
-        public bool isStopped => !playingValue;
         public void Play() => playingValue = true;
         public void Play(bool withChildren) => playingValue = true;
         public void Stop() => playingValue = false;
         public void Stop(bool withChildren) => playingValue = false;
         public void Pause() => playingValue = false;
         public void Clear() { }
-        public void Emit(int count) { }
         public MainModule main => new MainModule(this);
         public struct MainModule
         {
@@ -301,25 +256,13 @@ namespace UnityEngine
     {
         public static Camera main => FindObjectOfType<Camera>();
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public bool orthographic;
-        public Color backgroundColor;
-        public RenderTexture targetTexture;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-        public float aspect => (float)Screen.width / Screen.height;
-        public void Render() { }
         /// <summary>An orthographic camera's mapping of world points to screen pixels.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
             float unit = Screen.height / (2f * orthographicSize);
             return new Vector3(Screen.width / 2f + local.x * unit, Screen.height / 2f + local.y * unit, local.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float unit = Screen.height / (2f * orthographicSize);
-            return transform.position + transform.rotation * new Vector3((position.x - Screen.width / 2f) / unit, (position.y - Screen.height / 2f) / unit, position.z);
         }
     }
 

@@ -31,11 +31,6 @@ namespace UnityEngine.Networking
             isDone = true;
         }
     }
-    public class DownloadHandlerTexture : DownloadHandler
-    {
-        public Texture2D texture { get { var t = new Texture2D(2, 2); if (received != null) t.LoadImage(received); return t; } }
-        public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
-    }
     public class UploadHandler : IDisposable
     {
         internal byte[] payload;
@@ -65,16 +60,11 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public int timeout { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => task != null && task.IsCompleted;
-        public bool isNetworkError => error != null && responseCode == 0;
-        public bool isHttpError => responseCode >= 400;
         public float downloadProgress => isDone ? 1f : expected > 0 ? (float)received / expected : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)received;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -155,7 +145,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { }
         public void Dispose() { }
     }
 }

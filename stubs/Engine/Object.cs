@@ -13,7 +13,6 @@ namespace UnityEngine
         internal bool destroyed;
         string objectName;
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => GetHashCode();
 
         public static bool operator ==(Object a, Object b)
         {
@@ -203,7 +202,6 @@ namespace UnityEngine
             return default;
         }
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-        public bool CompareTag(string t) => owner.tag == t;
         internal virtual void DestroyComponent()
         {
             if (destroyed) return;
@@ -228,7 +226,6 @@ namespace UnityEngine
                 if (gameObject != null && gameObject.activeInHierarchy && !destroyed) Player.EnabledChanged(this, value);
             }
         }
-        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -296,16 +293,11 @@ namespace UnityEngine
             bool now = gameObject != null && !gameObject.destroyed && gameObject.activeInHierarchy;
             if (was != now && gameObject != null && !gameObject.destroyed) Player.HierarchyActiveChanged(gameObject, now);
         }
-        public void SetAsLastSibling() { if (parentValue != null) { parentValue.Children.Remove(this); parentValue.Children.Add(this); } }
-        public void SetAsFirstSibling() { if (parentValue != null) { parentValue.Children.Remove(this); parentValue.Children.Insert(0, this); } }
-        public void SetSiblingIndex(int index) { if (parentValue != null) { parentValue.Children.Remove(this); parentValue.Children.Insert(Math.Min(index, parentValue.Children.Count), this); } }
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.Children.IndexOf(this);
         public Transform Find(string n)
         {
             foreach (var c in Children) if (c.name == n) return c;
             return null;
         }
-        public void DetachChildren() { foreach (var c in Children.ToArray()) c.SetParent(null); }
 
         public Vector3 position
         {
@@ -318,7 +310,6 @@ namespace UnityEngine
             set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
@@ -332,8 +323,6 @@ namespace UnityEngine
         }
         public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Translate(Vector3 v) => localPosition += v;
-        public void LookAt(Vector3 target) { }
 
         internal T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -368,7 +357,6 @@ namespace UnityEngine
         public Vector2 anchoredPosition;
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin, offsetMax;
-        public Vector3 anchoredPosition3D { get => new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); set { anchoredPosition = new Vector2(value.x, value.y); localPosition.z = value.z; } }
         public Rect rect
         {
             get
@@ -384,10 +372,5 @@ namespace UnityEngine
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size;
-        }
-        public enum Axis { Horizontal, Vertical }
     }
 }

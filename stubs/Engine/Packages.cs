@@ -38,7 +38,6 @@ namespace Unity.Mathematics
         public static float sin(float x) => (float)Math.Sin(x);
         public static float cos(float x) => (float)Math.Cos(x);
         public static float clamp(float x, float a, float b) => Math.Max(a, Math.Min(b, x));
-        public static float abs(float x) => Math.Abs(x);
         public static float min(float a, float b) => Math.Min(a, b);
         public static float max(float a, float b) => Math.Max(a, b);
         public const float PI = (float)Math.PI;
@@ -61,7 +60,6 @@ namespace Unity.Collections
         public int Length => items?.Length ?? 0;
         public bool IsCreated => items != null;
         public T this[int index] { get => items[index]; set => items[index] = value; }
-        public void CopyFrom(T[] array) => Array.Copy(array, items, array.Length);
         public void CopyTo(T[] array) => Array.Copy(items, array, items.Length);
         public T[] ToArray() => (T[])items.Clone();
         public void Dispose() => items = null;
@@ -78,7 +76,6 @@ namespace Unity.Jobs
         internal Task task;
         public bool IsCompleted => task == null || task.IsCompleted;
         public void Complete() => task?.Wait();
-        public static void ScheduleBatchedJobs() { }
     }
 
     public static class IJobParallelForExtensions

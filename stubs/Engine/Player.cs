@@ -222,7 +222,6 @@ namespace UnityEngine
             stack.Push(routine);
         }
         internal bool StartedBefore(int frame) => startFrame < frame;
-        public bool IsDone => done;
 
         internal static bool IsWaiting(object w)
         {
@@ -268,7 +267,6 @@ namespace UnityEngine
                 if (cur is WaitForSeconds w) { waitUntil = Time.time + w.seconds - 0.0001f; return; }
                 if (cur != null && !IsWaiting(cur))
                 {
-                    if (cur is WaitForEndOfFrame || cur is WaitForFixedUpdate) { waitingOn = null; return; }
                     if (cur is AsyncOperation || cur is Coroutine || cur is CustomYieldInstruction) continue;
                 }
                 waitingOn = cur;
@@ -290,8 +288,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -305,24 +301,11 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class AsyncOperation : YieldInstruction
     {
         internal Func<bool> doneWhen = () => true;
         public bool isDone => doneWhen();
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation = true;
     }
 
     /// <summary>Reads the stand-in's settings from environment variables.</summary>

@@ -12,7 +12,6 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, OutBack, InBack, OutExpo, InExpo }
     public delegate void TweenCallback();
 
     /// <summary>A tween that lands on its end value at once; its callbacks run when it is started by the game.</summary>
@@ -36,13 +35,8 @@ namespace DG.Tweening
         }
         public Tween OnStart(TweenCallback action) { onStart = action; return this; }
         public Tween OnComplete(TweenCallback action) { onComplete = action; return this; }
-        public Tween SetEase(Ease ease) => this;
-        public Tween SetDelay(float delay) => this;
-        public Tween SetLoops(int loops) => this;
-        public Tween SetUpdate(bool isIndependentUpdate) => this;
         public void Kill(bool complete = false) { if (complete) Run(); else { completed = true; DOTween.Pending.Remove(this); } }
         public void Complete() => Run();
-        public bool IsComplete() => completed;
         public Tween WaitForCompletion() => this;
         public override bool keepWaiting { get { DOTween.Flush(); return !completed; } }
     }
@@ -63,7 +57,6 @@ namespace DG.Tweening
             }
         }
         internal static void Hook() { Player.FrameTick -= Flush; Player.FrameTick += Flush; }
-        public static void KillAll() => Pending.Clear();
     }
 
     public static class ShortcutExtensions
@@ -75,26 +68,16 @@ namespace DG.Tweening
             Make(() => target.color = new Color(target.color.r, target.color.g, target.color.b, endValue));
         public static Tween DOFade(this SpriteRenderer target, float endValue, float duration) =>
             Make(() => target.color = new Color(target.color.r, target.color.g, target.color.b, endValue));
-        public static Tween DOColor(this UnityEngine.UI.Graphic target, Color endValue, float duration) => Make(() => target.color = endValue);
         public static Tween DOScale(this Transform target, float endValue, float duration) => Make(() => target.localScale = Vector3.one * endValue);
         public static Tween DOScale(this Transform target, Vector3 endValue, float duration) => Make(() => target.localScale = endValue);
-        public static Tween DOMove(this Transform target, Vector3 endValue, float duration) => Make(() => target.position = endValue);
-        public static Tween DOLocalMove(this Transform target, Vector3 endValue, float duration) => Make(() => target.localPosition = endValue);
-        public static Tween DOLocalMoveX(this Transform target, float endValue, float duration) => Make(() => target.localPosition = new Vector3(endValue, target.localPosition.y, target.localPosition.z));
-        public static Tween DOLocalMoveY(this Transform target, float endValue, float duration) => Make(() => target.localPosition = new Vector3(target.localPosition.x, endValue, target.localPosition.z));
-        public static Tween DOAnchorPos(this RectTransform target, Vector2 endValue, float duration) => Make(() => target.anchoredPosition = endValue);
-        public static Tween DOSizeDelta(this RectTransform target, Vector2 endValue, float duration) => Make(() => target.sizeDelta = endValue);
-        public static Tween DOValue(this UnityEngine.UI.Slider target, float endValue, float duration) => Make(() => target.value = endValue);
     }
 }
 
 namespace MEC
 {
-    public enum Segment { Update, LateUpdate }
     public struct CoroutineHandle
     {
         internal int id;
-        public bool IsValid => id != 0;
     }
 
     /// <summary>Runs IEnumerator&lt;float&gt; coroutines once a frame; a yielded value is the game time to wait until.</summary>
@@ -104,10 +87,8 @@ namespace MEC
         static readonly List<Routine> routines = new List<Routine>();
         static int next;
         static bool hooked;
-        public static float LocalTime => Time.time;
         public static float DeltaTime => Time.deltaTime;
         public static float WaitForSeconds(float waitTime) => Time.time + waitTime;
-        public static float WaitForOneFrame => float.NegativeInfinity;
 
         public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine)
         {
@@ -116,7 +97,6 @@ namespace MEC
             if (Step(r)) routines.Add(r);
             return new CoroutineHandle { id = r.id };
         }
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, Segment segment) => RunCoroutine(coroutine);
         public static int KillCoroutines(CoroutineHandle handle) => routines.RemoveAll(r => r.id == handle.id);
         public static int KillCoroutines() { int n = routines.Count; routines.Clear(); return n; }
 
@@ -176,7 +156,6 @@ namespace DoozyUI
         public void Hide() => Hide(false);
         public void Hide(bool instantAction) { isVisible = false; gameObject.SetActive(false); }
     }
-    public class UIButton : MonoBehaviour { }
     public class UIManager : MonoBehaviour { }
 }
 
@@ -238,7 +217,6 @@ public class NativeShare
     public NativeShare AddFile(string filePath, string mime = null) { file = filePath; return this; }
     public NativeShare SetTarget(string androidPackageName, string androidClassName = null) { target = androidPackageName; return this; }
     public NativeShare SetTitle(string t) { title = t; return this; }
-    public NativeShare SetSubject(string s) => this;
     public NativeShare SetText(string s) => this;
     public void Share()
     {

@@ -40,22 +40,15 @@ namespace UnityEngine.Events
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour
     {
         public int sortingOrder;
-        public bool overrideSorting;
-        public RenderMode renderMode;
-        public Camera worldCamera;
-        public float scaleFactor = 1f;
     }
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 }
 
 namespace UnityEngine.UI
@@ -69,8 +62,6 @@ namespace UnityEngine.UI
         public Material material;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
-        public void SetAllDirty() { }
     }
     public class MaskableGraphic : Graphic { }
 
@@ -81,12 +72,6 @@ namespace UnityEngine.UI
         public Font font;
         public int fontSize = 14;
         public float lineSpacing = 1f;
-        public bool supportRichText = true;
-        public TextAnchor alignment;
-        public FontStyle fontStyle;
-        public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
-        public bool resizeTextForBestFit;
         public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(value, GetGenerationSettings(Vector2.zero));
         public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(value, GetGenerationSettings(new Vector2(rectTransform != null ? rectTransform.rect.width : 0f, 0f)));
         public float pixelsPerUnit => 1f;
@@ -130,31 +115,17 @@ namespace UnityEngine.UI
         public float lineSpacing;
         public Font font;
     }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public Sprite overrideSprite;
         public Type type;
-        public FillMethod fillMethod;
-        public float fillAmount = 1f;
-        public bool preserveAspect;
-        public void SetNativeSize() { if (sprite != null && rectTransform != null) rectTransform.sizeDelta = sprite.rect.size; }
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-    }
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
         public bool IsInteractable() => interactable && enabled;
     }
 
@@ -162,16 +133,12 @@ namespace UnityEngine.UI
     {
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        /// <summary>A click, as a tap on an interactable button gives.</summary>
-        public void Click() { if (IsInteractable() && gameObject.activeInHierarchy) onClick.Invoke(); }
     }
 
     public class Toggle : Selectable
     {
         bool on;
         public ToggleEvent onValueChanged = new ToggleEvent();
-        public Graphic graphic;
-        public ToggleGroup group;
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public bool isOn
         {
@@ -180,7 +147,6 @@ namespace UnityEngine.UI
         }
         public void SetIsOnWithoutNotify(bool value) => on = value;
     }
-    public class ToggleGroup : UIBehaviour { public bool allowSwitchOff; }
 
     public class Slider : Selectable
     {
@@ -201,7 +167,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-        public float normalizedValue { get => Mathf.InverseLerp(minValue, maxValue, current); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
         public void SetValueWithoutNotify(float input) { var v = Mathf.Clamp(input, minValue, maxValue); current = wholeNumbers ? Mathf.Round(v) : v; }
     }
 
@@ -232,18 +197,6 @@ namespace UnityEngine.UI
         public void EndEdit() => onEndEdit.Invoke(value);
     }
 
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content;
-        public RectTransform viewport;
-        public float verticalNormalizedPosition = 1f, horizontalNormalizedPosition;
-        public Vector2 normalizedPosition;
-        public bool vertical = true, horizontal;
-    }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class LayoutElement : UIBehaviour { public float preferredHeight = -1, preferredWidth = -1, minHeight = -1, minWidth = -1; }
-    public class CanvasScaler : UIBehaviour { }
 }
 
 namespace TMPro
