@@ -113,7 +113,8 @@ namespace UnityEngine
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true, autorotateToPortrait, autorotateToPortraitUpsideDown;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        /// <summary>The safe area: LAYESTA_SAFE_AREA as "x,y,width,height", else the whole screen.</summary>
+        /// <summary>The safe area: LAYESTA_SAFE_AREA as "x,y,width,height" in the device's pixels, else the whole
+        /// screen; given in the pixels of the resolution set now.</summary>
         public static Rect safeArea
         {
             get
@@ -121,7 +122,8 @@ namespace UnityEngine
                 var s = Settings.String("LAYESTA_SAFE_AREA", null);
                 if (s == null) return new Rect(0, 0, width, height);
                 var p = Array.ConvertAll(s.Split(','), x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture));
-                return new Rect(p[0], p[1], p[2], p[3]);
+                float kx = (float)width / Settings.Int("LAYESTA_SCREEN_WIDTH", 1920), ky = (float)height / Settings.Int("LAYESTA_SCREEN_HEIGHT", 1080);
+                return new Rect(p[0] * kx, p[1] * ky, p[2] * kx, p[3] * ky);
             }
         }
         public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
