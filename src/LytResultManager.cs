@@ -117,9 +117,9 @@ public class LytResultManager : MonoBehaviour
             case JudgeResult.Perfect:
                 perfects++;
                 deltaScore = singleNoteScore;
-                // With 1000 notes, a perfect with deltaTime under 0.03 is worth 10001 and a good
-                // is worth 5000.
-                if (deltaTime < 0.03f) // Extra point for < 30ms hit
+                // With 1000 notes, a perfect within 0.03 of the note (early or late; deltaTime is
+                // signed) is worth 10001 and a good is worth 5000.
+                if (Mathf.Abs(deltaTime) < 0.03f) // Extra point for < 30ms hit
                 {
                     deltaScore += 1;
                 }
