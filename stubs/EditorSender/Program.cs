@@ -47,8 +47,7 @@ static class Program
 
         try
         {
-            using TcpClient client = new TcpClient(AddressFamily.InterNetwork);
-            client.Connect(device, ProxyPort);
+            using TcpClient client = Connect(device, waitMilliseconds);
             NetworkStream stream = client.GetStream();
             using (BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8, true))
             {
@@ -78,6 +77,27 @@ static class Program
         {
             Console.Error.WriteLine("connection to the device failed or was cut: " + e.Message);
             return 1;
+        }
+    }
+
+    // The device announces itself as its listener starts: a refused connection is tried again (as the editor's
+    // "send" is pressed again) until the wait is over.
+    static TcpClient Connect(IPAddress device, int waitMilliseconds)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (true)
+        {
+            TcpClient client = new TcpClient(AddressFamily.InterNetwork);
+            try
+            {
+                client.Connect(device, ProxyPort);
+                return client;
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionRefused && watch.ElapsedMilliseconds < waitMilliseconds)
+            {
+                client.Dispose();
+                Thread.Sleep(200);
+            }
         }
     }
 
