@@ -195,6 +195,7 @@ namespace UnityEngine
             built.Clear();
             building = 0;
             FrameTick = null;
+            MEC.Timing.KillCoroutines();
             Time.Reset();
             Input.Reset();
             SceneManagement.SceneManager.Reset();
@@ -228,7 +229,6 @@ namespace UnityEngine
             switch (w)
             {
                 case null: return false;
-                case WaitForSecondsRealtime r: return r.keepWaiting;
                 case Coroutine c: return !c.done;
                 case AsyncOperation a: return !a.isDone;
                 case CustomYieldInstruction y: return y.keepWaiting;
@@ -294,12 +294,6 @@ namespace UnityEngine
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
     public class AsyncOperation : YieldInstruction
     {

@@ -44,11 +44,9 @@ namespace DG.Tweening
     public static class DOTween
     {
         internal static readonly List<Tween> Pending = new List<Tween>();
-        static bool hooked;
         /// <summary>Tweens created in a frame finish at the end of that frame's updates (or when waited on).</summary>
         internal static void Flush()
         {
-            if (!hooked) { hooked = true; }
             while (Pending.Count > 0)
             {
                 var t = Pending[0];
@@ -86,13 +84,13 @@ namespace MEC
         class Routine { public int id; public IEnumerator<float> e; public float until; }
         static readonly List<Routine> routines = new List<Routine>();
         static int next;
-        static bool hooked;
         public static float DeltaTime => Time.deltaTime;
         public static float WaitForSeconds(float waitTime) => Time.time + waitTime;
 
         public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine)
         {
-            if (!hooked) { hooked = true; Player.FrameTick += Tick; }
+            Player.FrameTick -= Tick;
+            Player.FrameTick += Tick;
             var r = new Routine { id = ++next, e = coroutine };
             if (Step(r)) routines.Add(r);
             return new CoroutineHandle { id = r.id };
@@ -122,7 +120,6 @@ namespace MEC
                 if (!Step(r)) routines.Remove(r);
             }
         }
-        internal static void Reset() { routines.Clear(); hooked = false; }
     }
 }
 
