@@ -36,10 +36,12 @@ namespace UnityEngine
         /// <summary>The URLs the game asked the system to open, in order (the stand-in opens nothing).</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
+        static readonly HashSet<string> made = new HashSet<string>();
+        /// <summary>A folder the settings name, made on its first use (the paths are read every frame).</summary>
         internal static string Folder(string key, string name)
         {
             var path = Settings.String(key, Path.Combine(Settings.String("LAYESTA_HOME", Path.Combine(Path.GetTempPath(), "layesta")), name));
-            Directory.CreateDirectory(path);
+            if (made.Add(path)) Directory.CreateDirectory(path);
             return path.Replace('\\', '/');
         }
         public static void OpenURL(string url)
