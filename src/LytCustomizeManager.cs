@@ -259,8 +259,8 @@ public class LytCustomizeManager : MonoBehaviour
         TunerBackgroundRenderer.color = new Color(1f - Customization.BackgroundDarkness, 1f - Customization.BackgroundDarkness, 1f - Customization.BackgroundDarkness, Customization.BackgroundTransparency);
         if (Customization.CoreEffect)
         {
-            CoreSpriteRenderer.sharedMaterial.SetInt("_Spectrum", Customization.Spectrum ? 1 : 0);
             CoreSpriteRenderer.sharedMaterial = Tcore;
+            CoreSpriteRenderer.sharedMaterial.SetInt("_Spectrum", Customization.Spectrum ? 1 : 0);
         }
         else CoreSpriteRenderer.sharedMaterial = SpriteDefault;
         BorderSpriteRenderer.sharedMaterial = Customization.BorderEffect ? Tborder : SpriteDefault;
@@ -423,8 +423,8 @@ public class LytCustomizeManager : MonoBehaviour
 
         if (Customization.CoreEffect)
         {
-            CoreSpriteRenderer.sharedMaterial.SetInt("_Spectrum", Customization.Spectrum ? 1 : 0);
             CoreSpriteRenderer.sharedMaterial = Tcore;
+            CoreSpriteRenderer.sharedMaterial.SetInt("_Spectrum", Customization.Spectrum ? 1 : 0);
             // The spectrum option only matters while the core effect is on, so its toggle is
             // locked otherwise.
             CoreSpectrumToggle.interactable = true;

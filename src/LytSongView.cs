@@ -40,7 +40,7 @@ public class LytSongView : MonoBehaviour
     }
 
     public string CurrentDifficulty => IsDefaultDifficulty ? "Master" : Song.Charts[currentDifficulty];
-    public string CurrentDifficultyNotEncoded => Song.Charts[currentDifficulty];
+    public string CurrentDifficultyNotEncoded => Song.Charts.Length == 0 ? "MasterDefault" : Song.Charts[currentDifficulty];
 
     public bool IsDefaultDifficulty => (Song.Charts.Length == 0 || Song.Charts[currentDifficulty] == "MasterDefault");
 
@@ -53,6 +53,7 @@ public class LytSongView : MonoBehaviour
     public void Initialize(LytSongBase song)
     {
         ReleaseCover();
+        clip = null;
         Song = song;
         text.text = song.Name;
     }
@@ -160,6 +161,7 @@ public class LytSongView : MonoBehaviour
         if (isLoading)
         {
             StopCoroutine(loadCoverCoroutine);
+            isLoading = false;
         }
         if (Song == null)
         {

@@ -41,10 +41,12 @@ namespace Layesta.Tests
             var o = g.Run(Lines(ToCustomize, "print", G("Bg.color.r"), G("Bg.color.a"), G("M.CoreSpriteRenderer.sharedMaterial.name"),
                 G("M.BorderSpriteRenderer.sharedMaterial.name"), G("M.Tcore.values"), G("M.CoreSpectrumToggle.isOn"), G("M.BgScale.interactable"),
                 // The core effect locks the spectrum toggle.
-                G("M.CoreSpectrumToggle.interactable"), "toggle " + M + "CoreEffectToggle off", G("M.CoreSpectrumToggle.interactable"), G("M.CoreSpriteRenderer.sharedMaterial.name")));
+                G("M.CoreSpectrumToggle.interactable"), "toggle " + M + "CoreEffectToggle off", G("M.CoreSpectrumToggle.interactable"), G("M.CoreSpriteRenderer.sharedMaterial.name"),
+                // Turned on again, the spectrum choice goes to the core's material, not to the shared default.
+                "toggle " + M + "CoreEffectToggle on", G("M.SpriteDefault.values")));
             Assert.Contains("BgTransparnecyText: 0.60", o);
             Assert.Contains("NoteQualityText: 3", o);
-            Assert.Equal(new[] { "0.5", "0.6", "Tcore", "Tborder", "[_Spectrum, 1]", "True", "False", "True", "False", "SpriteDefault" }, Gets(o));
+            Assert.Equal(new[] { "0.5", "0.6", "Tcore", "Tborder", "[_Spectrum, 1]", "True", "False", "True", "False", "SpriteDefault", "" }, Gets(o));
         }
 
         [Fact]

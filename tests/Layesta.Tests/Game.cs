@@ -64,7 +64,7 @@ namespace Layesta.Tests
                 ",\"bpm\":[{\"Id\":0,\"Type\":0,\"Timing\":0,\"Bpm\":120}],\"scroll\":[{\"speed\":1.0,\"timing\":0}]}";
         }
 
-        /// <summary>Writes a .layesta level (version 1: chart.txt or chart_DIFFICULTY.txt) into the levels folder.</summary>
+        /// <summary>Writes a .layesta level (version 1: chart_DIFFICULTY.txt, or chart.txt for "", which names no difficulty) into the levels folder.</summary>
         public string Level(string file, string name, string designer, string artist, Dictionary<string, string> charts, string folder = null)
         {
             var path = Path.Combine(folder ?? Levels, file);
@@ -76,8 +76,8 @@ namespace Layesta.Tests
                 {
                     w.Write(name);
                     w.Write(designer);
-                    w.Write(charts.Count);
-                    foreach (var c in charts.Keys) w.Write(c);
+                    w.Write(charts.Keys.Count(c => c != ""));
+                    foreach (var c in charts.Keys.Where(c => c != "")) w.Write(c);
                     w.Write(1920);
                     w.Write(1080);
                     if (artist != null) w.Write(artist);

@@ -28,7 +28,7 @@ namespace Layesta.Tests
         public void LevelPlayedByTouches_EndsOnResults_AndLateOrMissedTouchesShowGoodsAndFails()
         {
             using var g = new Game();
-            Level(g, "kinds.layesta", "All Kinds", 1, 0, ("Hard", Game.Chart(EveryKind, new[] { (3f, 0f, 1f) })));
+            Level(g, "kinds.layesta", "All Kinds", 1, 0, ("", Game.Chart(EveryKind, new[] { (3f, 0f, 1f) })));
             const string R = "call LytResultDisplayer.";
             var clean = new TunerInput().Tap(1.0f, 0).Down(1.4f, 90).Up(1.6f).Flick(2.0f, 180, false).Flick(2.5f, 270, true)
                 .Down(2.9f, 0).Up(4.1f).Then("wait 6;print;get LytResultDisplayer.Score.color;" + R + "Retry;wait-scene LytTuner");
@@ -39,12 +39,12 @@ namespace Layesta.Tests
             var output = Run(g, Enter, clean.Lines, poor.Lines);
             var parts = output.Split("== LytResult ==");
             Has(parts[1], "Songname: All Kinds", "Score: 10000009\n", "Accuracy: 100.00%", "MaxCombo: 9", "Perfects: 9", "Goods: 0", "Fails: 0",
-                "Difficulty: Hard", "Score.color = RGBA(1.000, 0.850, 0.300, 1.000)"); // all perfect
+                "Score.color = RGBA(1.000, 0.850, 0.300, 1.000)"); // all perfect
             // 3 perfects and a good of 9 notes; accuracy (78.26 + 3 * 100) / 9; the longest run is flick out and two ticks.
             Has(parts[2], "Score: 3888891", "Accuracy: 42.03%", "MaxCombo: 3", "Perfects: 3", "Goods: 1", "Fails: 5", "Score.color = RGBA(1.000, 1.000, 1.000, 1.000)");
             Has(parts[3], "Support/SupportText: 支持作者", "ToastText: 当前平台无法购买");
             Assert.Contains("OpenURL: https://afdian.net/@sampleauthor", g.LastLog);
-            // The best score and accuracy stay after a poorer play and a restart.
+            // The best score and accuracy of the level, which names no difficulty, stay after a poorer play and a restart.
             Has(parts[3].Substring(parts[3].IndexOf("== LytMain ==")), "HighscoreText: 10000009", "HighAccuracyText: 100.00%");
         }
 

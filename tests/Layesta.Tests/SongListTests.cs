@@ -74,23 +74,28 @@ namespace Layesta.Tests
                 // Zulu has no artist and a version 1 chart.txt with no difficulty name.
                 Assert.Equal("Zed", Current(screens[4], "DesignerText"));
                 Assert.Equal("暂无", Current(screens[4], "ArtistText"));
+                Assert.Equal("Master", Current(screens[4], "DifficultyText"));
+                Assert.DoesNotContain("Exception", g.ErrorLog);
             }
         }
 
         [Fact]
-        public void SwapSortModeCyclesNoneNameNewest()
+        public void SwapSortModeCyclesNoneNameNewest_AndTheCurrentSongKeepsItsMusicAndCover()
         {
             using (var g = new Game())
             {
                 TwoLevels(g);
-                var s = Screens(g.Run(Lines("print", "call LytSongSelecting.SwapSortMode", "print", "call LytSongSelecting.SwapSortMode", "print",
-                    "call LytSongSelecting.SwapSortMode", "print")));
+                // From First Light back to Alpha, Alpha's music plays; a re-sort one frame after another loads the cover.
+                var s = Screens(g.Run(Lines("key DownArrow", "key DownArrow", "wait 2", "print", "call LytSongSelecting.SwapSortMode", "wait 2", "print", "audio",
+                    "call LytSongSelecting.SwapSortMode", "print", "call LytSongSelecting.SwapSortMode", "wait 1", "print")));
                 Assert.Equal("T↓", Current(s[1], "SortModeText"));
+                Assert.Contains("SongSelecting/BGM: music ", s[2]);
                 Assert.Equal("X↓", Current(s[2], "SortModeText"));
                 Assert.Equal("A↓", Current(s[3], "SortModeText"));
                 Assert.Equal(new[] { "Alpha", "First Light", "Zulu" }, Names(s[3]));
                 Assert.Equal("T↓", Current(s[4], "SortModeText"));
                 Assert.Equal(new[] { "Alpha", "Zulu", "First Light" }, Names(s[4]));
+                Assert.Contains("Bg1: [image 16x9]", s[4]);
             }
         }
 

@@ -18,7 +18,8 @@ namespace Layesta.Tests
         public float CenterX = 960, CenterY = 540, Rotation;
         int frame;
 
-        /// <summary>A level with chart files named as its version names them (none for a null chart); newer files list first.</summary>
+        /// <summary>A level with chart files named as its version names them (none for a null chart, chart.txt unnamed in the info
+        /// for ""); newer files list first.</summary>
         public static void Level(Game g, string file, string name, int version, int minutesAgo, params (string difficulty, string chart)[] charts)
         {
             var path = Path.Combine(g.Levels, file);
@@ -28,14 +29,14 @@ namespace Layesta.Tests
                 var info = new MemoryStream();
                 using (var w = new BinaryWriter(info, Encoding.UTF8, true))
                 {
-                    w.Write(name); w.Write("Me"); w.Write(charts.Length);
-                    foreach (var c in charts) w.Write(c.difficulty);
+                    w.Write(name); w.Write("Me"); w.Write(charts.Count(c => c.difficulty != ""));
+                    foreach (var c in charts.Where(c => c.difficulty != "")) w.Write(c.difficulty);
                     w.Write(1920); w.Write(1080); w.Write("Artist"); w.Write(version);
                 }
                 Entry("info.bytes", info.ToArray());
                 foreach (var c in charts.Where(c => c.chart != null))
                     Entry(version == 2 ? "chart_" + Convert.ToBase64String(Encoding.UTF8.GetBytes(c.difficulty)) + ".txt"
-                        : c.difficulty == "MasterDefault" ? "chart.txt" : "chart_" + c.difficulty + ".txt", Encoding.UTF8.GetBytes(c.chart));
+                        : c.difficulty == "MasterDefault" || c.difficulty == "" ? "chart.txt" : "chart_" + c.difficulty + ".txt", Encoding.UTF8.GetBytes(c.chart));
                 foreach (var (entry, source) in new[] { ("music.mp3", "music.mp3"), ("background.jpg", "background.png") })
                     Entry(entry, File.ReadAllBytes(Path.Combine(Game.Bin, "Resources", "BuiltInSongs", "FirstLight", source)));
             }
