@@ -44,8 +44,6 @@ namespace UnityEngine
         static GameObject CreateCopies(GameObject original, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(original.name, original.transform is RectTransform);
-            copy.tag = original.tag;
-            copy.layer = original.layer;
             if (!original.activeSelf) copy.SetActive(false);
             map[original] = copy;
             map[original.transform] = copy.transform;

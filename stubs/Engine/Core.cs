@@ -12,12 +12,11 @@ namespace UnityEngine
         internal static float deltaTimeStep = Settings.Float("LAYESTA_FRAME_SECONDS", 1f / 60f);
         static double now;
         public static float time => (float)now;
-        public static float deltaTime => deltaTimeStep * timeScale;
+        public static float deltaTime => deltaTimeStep;
         public static float realtimeSinceStartup => (float)now;
-        public static float timeScale = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance() { frameCount++; now += deltaTimeStep; }
-        internal static void Reset() { now = 0; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { now = 0; frameCount = 0; }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -100,7 +99,7 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width, height, refreshRate;
+        public int width, height;
         public override string ToString() => width + " x " + height;
     }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
@@ -111,7 +110,6 @@ namespace UnityEngine
         static int? w, h;
         public static int width => w ?? Settings.Int("LAYESTA_SCREEN_WIDTH", 1920);
         public static int height => h ?? Settings.Int("LAYESTA_SCREEN_HEIGHT", 1080);
-        public static bool fullScreen = true;
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true, autorotateToPortrait, autorotateToPortraitUpsideDown;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
@@ -128,7 +126,7 @@ namespace UnityEngine
                 return new Rect(p[0] * kx, p[1] * ky, p[2] * kx, p[3] * ky);
             }
         }
-        public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
+        public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
         internal static void Reset() { w = h = null; }
     }
 

@@ -11,10 +11,8 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -78,7 +76,7 @@ namespace UnityEngine
                 var phase = f.began ? TouchPhase.Began : f.up ? TouchPhase.Ended : f.position == f.last ? TouchPhase.Stationary : TouchPhase.Moved;
                 list.Add(new Touch
                 {
-                    fingerId = pair.Key, position = f.position, rawPosition = f.position, tapCount = 1, phase = phase,
+                    fingerId = pair.Key, position = f.position, phase = phase,
                     deltaPosition = f.began ? Vector2.zero : f.position - f.last,
                     deltaTime = f.began ? 0f : Time.deltaTime,
                 });

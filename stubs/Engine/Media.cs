@@ -48,7 +48,6 @@ namespace UnityEngine
         static readonly List<AudioSource> playing = new List<AudioSource>();
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
         float position;
         bool isPlayingValue;
@@ -76,7 +75,7 @@ namespace UnityEngine
             foreach (var s in playing.ToArray())
             {
                 if (s.destroyed || s.clip == null) { playing.Remove(s); s.isPlayingValue = false; continue; }
-                s.position += Time.deltaTime * s.pitch;
+                s.position += Time.deltaTime;
                 if (s.position >= s.clip.length)
                 {
                     if (s.loop) s.position -= s.clip.length;
@@ -145,8 +144,7 @@ namespace UnityEngine
 
     public class ShaderVariantCollection : Object
     {
-        public bool isWarmedUp { get; private set; }
-        public void WarmUp() => isWarmedUp = true;
+        public void WarmUp() { }
     }
 
     /// <summary>Keeps the values the game sets, and gives them back.</summary>
@@ -163,10 +161,6 @@ namespace UnityEngine
         public void SetInt(int id, int value) => values[Shader.NameOf(id)] = (float)value;
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int id, Color value) => values[Shader.NameOf(id)] = value;
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void SetVector(int id, Vector4 value) => values[Shader.NameOf(id)] = value;
-        public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetTexture(int id, Texture value) => values[Shader.NameOf(id)] = value;
         public void SetFloatArray(string name, float[] value) => values[name] = value.ToArray();
         public void SetFloatArray(int id, float[] value) => values[Shader.NameOf(id)] = value.ToArray();
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;
@@ -175,7 +169,6 @@ namespace UnityEngine
         public int GetInt(int id) => (int)GetFloat(id);
         public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(int id) => GetColor(Shader.NameOf(id));
-        public Texture GetTexture(string name) => values.TryGetValue(name, out var v) ? v as Texture : null;
     }
 
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
@@ -205,7 +198,7 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
+        public bool flipX;
         public Vector2 size;
         public SpriteMaskInteraction maskInteraction;
     }
@@ -219,7 +212,7 @@ namespace UnityEngine
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
+        public float endWidth = 1f, widthMultiplier = 1f;
         public Color startColor = Color.white, endColor = Color.white;
         public bool useWorldSpace = true;
         public void SetPosition(int index, Vector3 position) => points[index] = position;
@@ -240,10 +233,8 @@ namespace UnityEngine
         {
             readonly ParticleSystem owner;
             internal MainModule(ParticleSystem owner) { this.owner = owner; }
-            public MinMaxGradient startColor { get => owner.startColorValue; set => owner.startColorValue = value; }
             public float duration => 1f;
         }
-        internal MinMaxGradient startColorValue = new MinMaxGradient(Color.white);
         public struct MinMaxGradient
         {
             public Color color;

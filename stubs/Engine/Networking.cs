@@ -14,8 +14,7 @@ namespace UnityEngine.Networking
         internal byte[] received;
         public byte[] data => received;
         public string text => received == null ? null : Encoding.UTF8.GetString(received);
-        public bool isDone { get; internal set; }
-        internal virtual void Receive(byte[] bytes) { received = bytes; isDone = true; }
+        internal virtual void Receive(byte[] bytes) { received = bytes; }
         public void Dispose() { }
     }
     public class DownloadHandlerBuffer : DownloadHandler { }
@@ -28,14 +27,11 @@ namespace UnityEngine.Networking
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllBytes(path, bytes);
-            isDone = true;
         }
     }
     public class UploadHandler : IDisposable
     {
         internal byte[] payload;
-        public string contentType;
-        public byte[] data => payload;
         public void Dispose() { }
     }
     public class UploadHandlerRaw : UploadHandler
@@ -50,7 +46,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE", kHttpVerbHEAD = "HEAD";
+        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(Settings.Int("LAYESTA_HTTP_TIMEOUT_SECONDS", 30)) };
         readonly System.Collections.Generic.Dictionary<string, string> headers = new System.Collections.Generic.Dictionary<string, string>();
         Task task;
@@ -60,19 +56,14 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public int timeout { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => task != null && task.IsCompleted;
         public float downloadProgress => isDone ? 1f : expected > 0 ? (float)received / expected : 0f;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
-        { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
         /// <summary>Where a request to this URL goes: *.example origins to the local stand-in of the services.</summary>
@@ -107,7 +98,6 @@ namespace UnityEngine.Networking
                 if (uploadHandler?.payload != null)
                 {
                     request.Content = new ByteArrayContent(uploadHandler.payload);
-                    if (uploadHandler.contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
                 }
                 foreach (var h in headers)
                 {

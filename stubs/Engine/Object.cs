@@ -90,8 +90,6 @@ namespace UnityEngine
         internal bool persistent, asset;
         bool activeSelfValue = true;
         public Transform transform { get; private set; }
-        public string tag = "Untagged";
-        public int layer;
         public SceneManagement.Scene scene => persistent ? new SceneManagement.Scene { name = "DontDestroyOnLoad" } : SceneManagement.SceneManager.GetActiveScene();
 
         public GameObject() : this("New Game Object") { }
@@ -179,8 +177,6 @@ namespace UnityEngine
             transform.SetParent(null);
             All.Remove(this);
         }
-
-        public void SendMessage(string methodName) { foreach (var c in components.ToArray()) Player.Send(c, methodName); }
     }
 
     public class Component : Object
@@ -190,7 +186,6 @@ namespace UnityEngine
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         public override string name { get => owner?.name; set { if (owner != null) owner.name = value; } }
-        public string tag { get => owner.tag; set => owner.tag = value; }
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
@@ -210,7 +205,6 @@ namespace UnityEngine
             destroyed = true;
             owner.components.Remove(this);
         }
-        public void SendMessage(string methodName) => owner.SendMessage(methodName);
     }
 
     public class Behaviour : Component
@@ -321,8 +315,6 @@ namespace UnityEngine
             var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
         }
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         internal T GetComponentInChildren<T>(bool includeInactive)
         {

@@ -66,8 +66,6 @@ namespace DG.Tweening
             Make(() => target.color = new Color(target.color.r, target.color.g, target.color.b, endValue));
         public static Tween DOFade(this SpriteRenderer target, float endValue, float duration) =>
             Make(() => target.color = new Color(target.color.r, target.color.g, target.color.b, endValue));
-        public static Tween DOScale(this Transform target, float endValue, float duration) => Make(() => target.localScale = Vector3.one * endValue);
-        public static Tween DOScale(this Transform target, Vector3 endValue, float duration) => Make(() => target.localScale = endValue);
     }
 }
 
@@ -146,12 +144,9 @@ namespace DoozyUI
     public class UIElement : MonoBehaviour
     {
         public bool isVisible { get; private set; }
-        public bool startHidden;
-        void Awake() { isVisible = !startHidden && gameObject.activeSelf; }
+        void Awake() { isVisible = gameObject.activeSelf; }
         public void Show() => Show(false);
         public void Show(bool instantAction) { gameObject.SetActive(true); isVisible = true; }
-        public void Hide() => Hide(false);
-        public void Hide(bool instantAction) { isVisible = false; gameObject.SetActive(false); }
     }
     public class UIManager : MonoBehaviour { }
 }

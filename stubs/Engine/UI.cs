@@ -21,7 +21,6 @@ namespace UnityEngine.Events
         List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
         internal override UnityEventBase Copy() { var e = (UnityEvent)MemberwiseClone(); e.listeners = new List<UnityAction>(listeners); return e; }
     }
@@ -32,7 +31,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
         internal override UnityEventBase Copy() { var e = (UnityEvent<T0>)MemberwiseClone(); e.listeners = new List<UnityAction<T0>>(listeners); return e; }
     }
@@ -72,8 +70,6 @@ namespace UnityEngine.UI
         public Font font;
         public int fontSize = 14;
         public float lineSpacing = 1f;
-        public float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(value, GetGenerationSettings(Vector2.zero));
-        public float preferredHeight => cachedTextGeneratorForLayout.GetPreferredHeight(value, GetGenerationSettings(new Vector2(rectTransform != null ? rectTransform.rect.width : 0f, 0f)));
         public float pixelsPerUnit => 1f;
         public TextGenerator cachedTextGeneratorForLayout { get; } = new TextGenerator();
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) =>
@@ -126,7 +122,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public bool IsInteractable() => interactable && enabled;
     }
 
     public class Button : Selectable
@@ -173,9 +168,7 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         string value = "";
-        public Text textComponent;
         public Graphic placeholder;
-        public int characterLimit;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -186,10 +179,8 @@ namespace UnityEngine.UI
             set
             {
                 var v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == this.value) return;
                 this.value = v;
-                if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
