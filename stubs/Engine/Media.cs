@@ -228,24 +228,10 @@ namespace UnityEngine
         public void Stop(bool withChildren) => playingValue = false;
         public void Pause() => playingValue = false;
         public void Clear() { }
-        public MainModule main => new MainModule(this);
-        public struct MainModule
-        {
-            readonly ParticleSystem owner;
-            internal MainModule(ParticleSystem owner) { this.owner = owner; }
-            public float duration => 1f;
-        }
-        public struct MinMaxGradient
-        {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        }
     }
 
     public class Camera : Behaviour
     {
-        public static Camera main => FindObjectOfType<Camera>();
         public float orthographicSize = 5f;
         public bool orthographic;
         /// <summary>An orthographic camera's mapping of world points to screen pixels.</summary>
