@@ -29,7 +29,6 @@ namespace LayestaExample
   toggle Type.Field on|off     set a toggle (its handler fires)
   input Type.Field TEXT        type into an input field and end the edit
   focus on|off                 the application gains or loses focus
-  restart                      quit the game and start it again (saved files stay)
   print                        print the texts and images on screen
   audio                        print the playing sounds (clip, time, length, volume)
   get Type.Member[.Member...]  print a value of the scene's component (fields and properties)
@@ -38,7 +37,6 @@ namespace LayestaExample
 
         public static void Start()
         {
-            Player.Reset();
             Scenes.RegisterAll();
             SceneManager.LoadNow("LytLaunch");
         }
@@ -46,7 +44,7 @@ namespace LayestaExample
         public static void Quit()
         {
             Player.Broadcast("OnApplicationQuit");
-            Player.Reset();
+            Player.DestroyAll();
         }
 
         static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -117,7 +115,6 @@ namespace LayestaExample
                             return "";
                         }
                     case "focus": Player.Broadcast("OnApplicationFocus", parts[1] == "on"); Player.Broadcast("OnApplicationPause", parts[1] != "on"); return "";
-                    case "restart": Quit(); Start(); return "";
                     case "print": return Screen();
                     case "get": return parts[1] + " = " + Get(parts[1]) + "\n";
                     case "scene": return "scene: " + SceneManager.GetActiveScene().name + "\n";

@@ -280,10 +280,7 @@ public class LayestaSystem : MonoBehaviour
     {
         if (buildDatabaseCoroutine == null)
         {
-            // A build that ends within StartCoroutine has already cleared the field: keep it cleared.
-            var build = StartCoroutine(BuildSongDatabase());
-            if (!IsInitialized)
-                buildDatabaseCoroutine = build;
+            buildDatabaseCoroutine = StartCoroutine(BuildSongDatabase());
         }
     }
 

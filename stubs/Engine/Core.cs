@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)now;
         public static int frameCount { get; private set; }
         internal static void Advance() { frameCount++; now += deltaTimeStep; }
-        internal static void Reset() { now = 0; frameCount = 0; }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -32,8 +31,6 @@ namespace UnityEngine
         public static string streamingAssetsPath => Folder("LAYESTA_STREAMING_ASSETS_PATH", "streaming");
         public static string version => Settings.String("LAYESTA_VERSION", "1.0.0");
         public static int targetFrameRate = -1;
-        /// <summary>The URLs the game asked the system to open, in order (the stand-in opens nothing).</summary>
-        public static readonly List<string> OpenedUrls = new List<string>();
 
         static readonly HashSet<string> made = new HashSet<string>();
         /// <summary>A folder the settings name, made on its first use (the paths are read every frame).</summary>
@@ -43,18 +40,16 @@ namespace UnityEngine
             if (made.Add(path)) Directory.CreateDirectory(path);
             return path.Replace('\\', '/');
         }
-        public static void OpenURL(string url)
-        {
-            OpenedUrls.Add(url);
-            Debug.Log("OpenURL: " + url);
-        }
+        /// <summary>The stand-in opens nothing: it logs the URL.</summary>
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
         public static void Quit() => Player.Broadcast("OnApplicationQuit");
+        static readonly int mainThread = Environment.CurrentManagedThreadId;
         internal static void Log(string condition, string stackTrace, LogType type)
         {
             Console.Error.WriteLine("[" + type + "] " + condition);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            // Unity raises the event for messages logged on the main thread only.
+            if (Environment.CurrentManagedThreadId == mainThread) logMessageReceived?.Invoke(condition, stackTrace, type);
         }
-        internal static void ResetEvents() { logMessageReceived = null; OpenedUrls.Clear(); }
     }
 
     public static class Debug
@@ -94,7 +89,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && (v is double || v is float || v is long) ? Convert.ToSingle(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         /// <summary>Forgets the values read, so the next read comes from the file again (a restart).</summary>
-        public static void Reload() => values = null;
     }
 
     public struct Resolution
@@ -127,7 +121,6 @@ namespace UnityEngine
             }
         }
         public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
-        internal static void Reset() { w = h = null; }
     }
 
     public static class SystemInfo
@@ -169,7 +162,6 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static string active = "";
         static string pending;
-        internal static double loadedAt;
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         /// <summary>Registers what loading a scene builds (the host's part: scenes are not assets here).</summary>
@@ -195,7 +187,6 @@ namespace UnityEngine.SceneManagement
             foreach (var go in GameObject.All.ToArray())
                 if (go.transform.parent == null && !go.persistent && !go.destroyed) go.DestroySelf();
             active = name;
-            loadedAt = Time.time;
             Player.Build(builders[name]);
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }
@@ -210,6 +201,5 @@ namespace UnityEngine.SceneManagement
             LoadNow(name);
             done?.Invoke();
         }
-        internal static void Reset() { active = ""; pending = null; pendingDone = null; sceneLoaded = null; loadedAt = 0; }
     }
 }

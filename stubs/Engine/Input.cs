@@ -86,10 +86,5 @@ namespace UnityEngine
             }
             current = list.ToArray();
         }
-        internal static void Reset()
-        {
-            fingers.Clear(); current = new Touch[0]; held.Clear(); pressed.Clear(); released.Clear();
-            queuedDown.Clear(); queuedUp.Clear(); axes.Clear();
-        }
     }
 }

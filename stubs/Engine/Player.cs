@@ -185,29 +185,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and forgets all state, for a fresh start in the same process.</summary>
-        public static void Reset()
+        /// <summary>Destroys every object, as the player does when the application quits.</summary>
+        public static void DestroyAll()
         {
             foreach (var go in GameObject.All.ToArray()) if (go.transform.parent == null) go.DestroySelf();
-            GameObject.All.Clear();
-            delayedDestroys.Clear();
-            delayedCalls.Clear();
-            built.Clear();
-            building = 0;
-            FrameTick = null;
-            MEC.Timing.KillCoroutines();
-            Time.Reset();
-            Input.Reset();
-            SceneManagement.SceneManager.Reset();
-            Screen.Reset();
-            PlayerPrefs.Reload();
-            Application.ResetEvents();
         }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        /// <summary>The routine and its nested routines, each with the frame it started in.</summary>
+        readonly Stack<(IEnumerator routine, int frame)> stack = new Stack<(IEnumerator, int)>();
         readonly MonoBehaviour owner;
         readonly int startFrame;
         internal readonly IEnumerator Root;
@@ -220,7 +208,7 @@ namespace UnityEngine
             this.owner = owner;
             Root = routine;
             startFrame = Time.frameCount;
-            stack.Push(routine);
+            stack.Push((routine, startFrame));
         }
         internal bool StartedBefore(int frame) => startFrame < frame;
 
@@ -251,7 +239,7 @@ namespace UnityEngine
             }
             while (stack.Count > 0)
             {
-                var top = stack.Peek();
+                var (top, frame) = stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception ex)
@@ -261,14 +249,17 @@ namespace UnityEngine
                     return;
                 }
                 if (done) return;
-                if (!moved) { stack.Pop(); continue; }
-                var cur = top.Current;
-                if (cur is IEnumerator nested) { stack.Push(nested); continue; }
-                if (cur is WaitForSeconds w) { waitUntil = Time.time + w.seconds - 0.0001f; return; }
-                if (cur != null && !IsWaiting(cur))
+                if (!moved)
                 {
-                    if (cur is AsyncOperation || cur is Coroutine || cur is CustomYieldInstruction) continue;
+                    stack.Pop();
+                    // A nested routine that ended in the frame it started in brings the outer one back on a later frame.
+                    if (frame == Time.frameCount && stack.Count > 0) return;
+                    continue;
                 }
+                var cur = top.Current;
+                if (cur is IEnumerator nested) { stack.Push((nested, Time.frameCount)); continue; }
+                if (cur is WaitForSeconds w) { waitUntil = Time.time + w.seconds - 0.0001f; return; }
+                // Whatever is yielded, done or not, brings the routine back on a later frame, as in Unity.
                 waitingOn = cur;
                 return;
             }

@@ -94,7 +94,6 @@ namespace MEC
             return new CoroutineHandle { id = r.id };
         }
         public static int KillCoroutines(CoroutineHandle handle) => routines.RemoveAll(r => r.id == handle.id);
-        public static int KillCoroutines() { int n = routines.Count; routines.Clear(); return n; }
 
         static bool Step(Routine r)
         {

@@ -120,7 +120,7 @@ namespace Layesta.Tests
             await editor;
             Assert.Contains("ReceivingPanel.activeSelf = False", output);
             Assert.Contains("LimTunerManager.IsInitialized = False", output);
-            Assert.Contains("Invalid file name: ../evil.layesta", g.ErrorLog);
+            Assert.Contains("Invalid file name: ../evil.layesta", g.LastLog);
             Assert.Empty(Directory.GetFiles(g.Levels));
             Assert.Empty(Directory.GetFiles(g.Home, "evil*", SearchOption.AllDirectories));
         }

@@ -35,7 +35,7 @@ namespace Layesta.Tests
             // Late tap (good), slide untouched, flick-in note flicked outwards, flick out, hold let go after 2 ticks.
             var poor = new TunerInput().Tap(1.1f, 0).Flick(2.0f, 180, true).Flick(2.5f, 270, true).Down(2.9f, 0).Up(3.4f)
                 .Then("wait 6;print;get LytResultDisplayer.Score.color;" + R + "Back;" + R + "SupportMe;" + R + "RaiseSupportRequest;wait 1;print;" + R +
-                    "Back;wait-scene LytMain;restart;wait 3;touch 500 500;wait-scene LytMain;print");
+                    "Back;wait-scene LytMain");
             var output = Run(g, Enter, clean.Lines, poor.Lines);
             var parts = output.Split("== LytResult ==");
             Has(parts[1], "Songname: All Kinds", "Score: 10000009\n", "Accuracy: 100.00%", "MaxCombo: 9", "Perfects: 9", "Goods: 0", "Fails: 0",
@@ -45,7 +45,7 @@ namespace Layesta.Tests
             Has(parts[3], "Support/SupportText: 支持作者", "ToastText: 当前平台无法购买");
             Assert.Contains("OpenURL: https://afdian.net/@sampleauthor", g.LastLog);
             // The best score and accuracy of the level, which names no difficulty, stay after a poorer play and a restart.
-            Has(parts[3].Substring(parts[3].IndexOf("== LytMain ==")), "HighscoreText: 10000009", "HighAccuracyText: 100.00%");
+            Has(Run(g, Enter.Take(3), new[] { "print" }), "HighscoreText: 10000009", "HighAccuracyText: 100.00%");
         }
 
         [Fact]

@@ -87,7 +87,7 @@ namespace Layesta.Tests
                 TwoLevels(g);
                 // From First Light back to Alpha, Alpha's music plays; a re-sort one frame after another loads the cover.
                 var s = Screens(g.Run(Lines("key DownArrow", "key DownArrow", "wait 2", "print", "call LytSongSelecting.SwapSortMode", "wait 2", "print", "audio",
-                    "call LytSongSelecting.SwapSortMode", "print", "call LytSongSelecting.SwapSortMode", "wait 1", "print")));
+                    "call LytSongSelecting.SwapSortMode", "print", "call LytSongSelecting.SwapSortMode", "wait 1", "print", "get LytSongView.isCoverAvaliable")));
                 Assert.Equal("T↓", Current(s[1], "SortModeText"));
                 Assert.Contains("SongSelecting/BGM: music ", s[2]);
                 Assert.Equal("X↓", Current(s[2], "SortModeText"));
@@ -95,7 +95,7 @@ namespace Layesta.Tests
                 Assert.Equal(new[] { "Alpha", "First Light", "Zulu" }, Names(s[3]));
                 Assert.Equal("T↓", Current(s[4], "SortModeText"));
                 Assert.Equal(new[] { "Alpha", "Zulu", "First Light" }, Names(s[4]));
-                Assert.Contains("Bg1: [image 16x9]", s[4]);
+                Assert.Contains("LytSongView.isCoverAvaliable = True", s[4]);
             }
         }
 
