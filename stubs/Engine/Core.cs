@@ -65,15 +65,13 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, object> values;
-        static string loadedFrom;
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
         static Dictionary<string, object> Values
         {
             get
             {
-                if (values == null || loadedFrom != FilePath)
+                if (values == null)
                 {
-                    loadedFrom = FilePath;
                     values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
                 }
                 return values;
@@ -88,7 +86,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is long l ? (int)l : Values.TryGetValue(key, out v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && (v is double || v is float || v is long) ? Convert.ToSingle(v) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        /// <summary>Forgets the values read, so the next read comes from the file again (a restart).</summary>
     }
 
     public struct Resolution

@@ -44,7 +44,7 @@ namespace Layesta.Tests
             Has(parts[2], "Score: 3888891", "Accuracy: 42.03%", "MaxCombo: 3", "Perfects: 3", "Goods: 1", "Fails: 5", "Score.color = RGBA(1.000, 1.000, 1.000, 1.000)");
             Has(parts[3], "Support/SupportText: 支持作者", "ToastText: 当前平台无法购买");
             Assert.Contains("OpenURL: https://afdian.net/@sampleauthor", g.LastLog);
-            // The best score and accuracy of the level, which names no difficulty, stay after a poorer play and a restart.
+            // The best score and accuracy of the level, which names no difficulty, stay after a poorer play and in a new game process.
             Has(Run(g, Enter.Take(3), new[] { "print" }), "HighscoreText: 10000009", "HighAccuracyText: 100.00%");
         }
 
