@@ -152,9 +152,12 @@ public class LayestaSystem : MonoBehaviour
         if (Application.platform != RuntimePlatform.WindowsEditor)
             Application.targetFrameRate = 60;
 
-        var StoragePath = ExternalStorageDirectory + "/Layesta";
-        if (!Directory.Exists(StoragePath))
-            Directory.CreateDirectory(StoragePath);
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            var StoragePath = ExternalStorageDirectory + "/Layesta";
+            if (!Directory.Exists(StoragePath))
+                Directory.CreateDirectory(StoragePath);
+        }
 
         if (!Directory.Exists(TempFolderPath))
             Directory.CreateDirectory(TempFolderPath);
@@ -180,7 +183,8 @@ public class LayestaSystem : MonoBehaviour
         JPush.JPushBinding.Instance.Init(name);
         JPush.JPushBinding.Instance.RequestPermission();
 
-        Debug.Log(ExternalStorageDirectory);
+        if (Application.platform == RuntimePlatform.Android)
+            Debug.Log(ExternalStorageDirectory);
     }
 
     private void OnDestroy()

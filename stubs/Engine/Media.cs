@@ -348,11 +348,16 @@ namespace UnityEngine
         public void Dispose() { }
     }
 
-    /// <summary>Only android.os.Environment.getExternalStorageDirectory(): the folder LAYESTA_EXTERNAL_STORAGE names.</summary>
+    /// <summary>Only android.os.Environment.getExternalStorageDirectory(): the folder LAYESTA_EXTERNAL_STORAGE names.
+    /// As in Unity, there is no Java class to find on any other platform.</summary>
     public class AndroidJavaClass : AndroidJavaObject
     {
         readonly string className;
-        public AndroidJavaClass(string className) : base(className) { this.className = className; }
+        public AndroidJavaClass(string className) : base(className)
+        {
+            if (Application.platform != RuntimePlatform.Android) throw new Exception("JNI: Init'd AndroidJavaClass with null ptr!");
+            this.className = className;
+        }
         public T CallStatic<T>(string methodName, params object[] args)
         {
             if (className == "android.os.Environment" && methodName == "getExternalStorageDirectory" && typeof(T) == typeof(AndroidJavaObject))

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Layesta.Tests
@@ -16,6 +17,11 @@ namespace Layesta.Tests
                 Assert.Contains("TouchToStartText: 触摸以开始", launch);
                 Assert.Contains("SongView(Clone)/Name: First Light", output.Substring(output.IndexOf("== LytMain ==")));
                 Assert.DoesNotContain("Exception", g.ErrorLog);
+
+                // On iOS the folders lie in the app's own paths: there is no Android storage to look up.
+                g.Env["LAYESTA_PLATFORM"] = "IPhonePlayer";
+                Assert.Contains("SongView(Clone)/Name: First Light", g.Run("wait 2", "touch 500 500", "wait-scene LytMain", "print"));
+                Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(g.Home, "cache", "error_log.txt")));
             }
         }
 
