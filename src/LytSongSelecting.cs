@@ -323,7 +323,7 @@ public class LytSongSelecting : MonoBehaviour
                 }
                 BGM.clip = crt;
                 // destroy not builtin song.
-                if (prv != null && !prv.name.Contains("***&&&DoNotDestroy"))
+                if (prv != null && prv != crt && !prv.name.Contains("***&&&DoNotDestroy"))
                 {
                     Destroy(prv);
                 }
@@ -355,6 +355,7 @@ public class LytSongSelecting : MonoBehaviour
     {
         if (clip == null)
         {
+            moveAble = true;
             return;
         }
         prv = crt;

@@ -54,6 +54,7 @@ public class LytSongView : MonoBehaviour
     {
         ReleaseCover();
         clip = null;
+        currentDifficulty = 0;
         Song = song;
         text.text = song.Name;
     }

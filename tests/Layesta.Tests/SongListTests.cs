@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using Xunit;
 
 namespace Layesta.Tests
@@ -63,7 +64,8 @@ namespace Layesta.Tests
             {
                 TwoLevels(g);
                 var screens = Screens(g.Run(Lines("print", "call LytSongSelecting.RollDifficulty", "print",
-                    "call LytSongSelecting.RollDifficulty", "print", "key DownArrow", "wait 2", "print")));
+                    "call LytSongSelecting.RollDifficulty", "print", "key DownArrow", "wait 2", "print",
+                    "call LytSongSelecting.RollDifficulty", "call LytSongSelecting.SwapSortMode", "call LytSongSelecting.SwapSortMode", "key DownArrow", "wait 2", "print")));
                 Assert.Equal("Ann", Current(screens[1], "DesignerText"));
                 Assert.Equal("Artist A", Current(screens[1], "ArtistText"));
                 Assert.Equal("Easy", Current(screens[1], "DifficultyText"));
@@ -75,6 +77,9 @@ namespace Layesta.Tests
                 Assert.Equal("Zed", Current(screens[4], "DesignerText"));
                 Assert.Equal("暂无", Current(screens[4], "ArtistText"));
                 Assert.Equal("Master", Current(screens[4], "DifficultyText"));
+                // Zulu's view, its difficulty stepped, now holds First Light with its one chart.
+                Assert.Equal("Demo Designer", Current(screens[5], "DesignerText"));
+                Assert.Equal("Master", Current(screens[5], "DifficultyText"));
                 Assert.DoesNotContain("Exception", g.ErrorLog);
             }
         }
@@ -112,6 +117,15 @@ namespace Layesta.Tests
                 Assert.Matches(@"SongSelecting/BGM: music (2\.[7-9]\d|3\.[0-6]\d)/8\.10", s[0]);
                 Assert.Equal("Zed", Current(s[1], "DesignerText"));
                 Assert.Matches(@"SongSelecting/BGM: music (2\.[7-9]\d|3\.\d\d|4\.[0-6]\d)/8\.10", s[1]);
+
+                // A level whose music will not load leaves the list free to drag.
+                using (var zip = ZipFile.Open(Path.Combine(g.Levels, "alpha.layesta"), ZipArchiveMode.Update))
+                {
+                    zip.GetEntry("music.mp3").Delete();
+                    using (var music = new StreamWriter(zip.CreateEntry("music.mp3").Open())) music.Write("not music");
+                }
+                output = g.Run(Lines("touch-down 1 900 300", "sleep 300", "touch-move 1 900 360", "frames 2", "touch-up 1", "wait 2", "print"));
+                Assert.Equal("Zed", Current(Screens(output)[1], "DesignerText"));
             }
         }
 
