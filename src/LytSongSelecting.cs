@@ -173,7 +173,7 @@ public class LytSongSelecting : MonoBehaviour
                 Touch touch = Input.GetTouch(i);
                 if (touch.fingerId == followTouch)
                 {
-                    if (touch.phase == TouchPhase.Ended)
+                    if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                     {
                         followTouch = -1;
                         return;
