@@ -167,6 +167,7 @@ public class LytServerLevelCell : MonoBehaviour
         if (!string.IsNullOrWhiteSpace(web.error))
         {
             Debug.Log(web.error);
+            File.Delete(filePath);
             downloadCoroutine = null;
             yield break;
         }

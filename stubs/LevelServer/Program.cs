@@ -15,6 +15,7 @@ var dataDir = Path.GetFullPath(Env("LEVELSERVER_DATA", "LevelServerData"));
 var levelsDir = Path.GetFullPath(Env("LEVELSERVER_LEVELS", Path.Combine(dataDir, "levels")));
 var billboardDir = Path.GetFullPath(Env("LEVELSERVER_BILLBOARD", Path.Combine(dataDir, "billboard")));
 var usersFile = Path.GetFullPath(Env("LEVELSERVER_USERS", Path.Combine(dataDir, "users.json")));
+var linkSeconds = long.Parse(Env("LEVELSERVER_LINK_SECONDS", "600"));
 Directory.CreateDirectory(levelsDir);
 var store = new Store(Path.Combine(dataDir, "state.json"));
 
@@ -76,11 +77,12 @@ app.MapGet("/auth/oss/download/{kind}/{guid}", (HttpRequest req, string kind, st
     if (Auth(req) == null) return Unauthorized();
     if (kind != "cover" && kind != "layesta") return Reply(false, ErrorCode.InvalidType);
     var level = Find(guid);
-    return level == null ? Reply(false, ErrorCode.LevelNotFound) : Reply(true, ErrorCode.NotSet, uri: $"{Origin(req)}/oss/{kind}/{level.Guid}");
+    return level == null ? Reply(false, ErrorCode.LevelNotFound) : Reply(true, ErrorCode.NotSet, uri: $"{Origin(req)}/oss/{kind}/{level.Guid}?expires={DateTimeOffset.UtcNow.ToUnixTimeSeconds() + linkSeconds}");
 });
 
-app.MapGet("/oss/cover/{guid}", (string guid) =>
+app.MapGet("/oss/cover/{guid}", (string guid, long expires) =>
 {
+    if (Expired(expires)) return Results.StatusCode(403);
     var level = Find(guid);
     if (level == null) return Results.NotFound();
     using var zip = ZipFile.OpenRead(level.Path);
@@ -88,8 +90,9 @@ app.MapGet("/oss/cover/{guid}", (string guid) =>
     return entry == null ? Results.NotFound() : Results.Bytes(ReadEntry(entry), "image/jpeg");
 });
 
-app.MapGet("/oss/layesta/{guid}", (string guid) =>
+app.MapGet("/oss/layesta/{guid}", (string guid, long expires) =>
 {
+    if (Expired(expires)) return Results.StatusCode(403);
     var level = Find(guid);
     if (level == null) return Results.NotFound();
     store.CountDownload(level.Guid);
@@ -140,6 +143,8 @@ User Auth(HttpRequest req)
     var users = JsonSerializer.Deserialize<Dictionary<string, User>>(File.ReadAllText(usersFile));
     return users.TryGetValue(token, out var user) && user?.Id != null ? user : null;
 }
+
+static bool Expired(long expires) => expires < DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
 // Links point back at the origin the game asked (the engine keeps it as X-Original-Host), else at this server.
 static string Origin(HttpRequest req) =>

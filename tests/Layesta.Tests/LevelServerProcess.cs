@@ -34,7 +34,7 @@ namespace Layesta.Tests
 
         public JObject State => JObject.Parse(File.ReadAllText(Path.Combine(Data, "state.json")));
 
-        public LevelServerProcess Start()
+        public LevelServerProcess Start(string linkSeconds = "600")
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "LevelServer"))) dir = dir.Parent;
@@ -46,6 +46,7 @@ namespace Layesta.Tests
             var info = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardOutput = true, UseShellExecute = false };
             info.Environment["LEVELSERVER_PORT"] = port.ToString();
             info.Environment["LEVELSERVER_DATA"] = Data;
+            info.Environment["LEVELSERVER_LINK_SECONDS"] = linkSeconds;
             process = Process.Start(info);
             string line;
             while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("LevelServer listening")) { }

@@ -177,6 +177,13 @@ namespace Layesta.Tests
             var p = Prints(g.Run(Lines("call LytServerLevelCell.Detail", "print"))).Last();
             Assert.Contains(p, l => l.EndsWith("/Cell(Clone)/UpdateHint/Text: Update"));
             Assert.Contains(p, l => l.EndsWith("/Download: Update"));
+
+            // A link that has expired leaves no level file behind.
+            using var expired = new LevelServerProcess().Start(linkSeconds: "-1");
+            using var g2 = expired.Game();
+            Level(g2, expired, "a.layesta", "Alpha");
+            g2.Run(Lines("call LytServerLevelCell.Detail", "call LytGetLevelManager.Download", "sleep 1000"));
+            Assert.False(File.Exists(Path.Combine(g2.Levels, a + ".layesta")));
         }
 
         [Fact]
