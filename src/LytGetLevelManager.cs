@@ -89,9 +89,9 @@ public class LytGetLevelManager : MonoBehaviour
             return;
         }
         pageIndex++;
-        if (pageIndex > levellist.Count / pageItemCount)
+        if (pageIndex > (levellist.Count - 1) / pageItemCount)
         {
-            pageIndex = levellist.Count / pageItemCount;
+            pageIndex = (levellist.Count - 1) / pageItemCount;
             return;
         }
         Refresh(false);
@@ -115,7 +115,7 @@ public class LytGetLevelManager : MonoBehaviour
         {
             return;
         }
-        PageDisplay.text = $"{(pageIndex+1)} / {levellist.Count/pageItemCount+1}";
+        PageDisplay.text = $"{(pageIndex+1)} / {(levellist.Count-1)/pageItemCount+1}";
     }
 
     public void SwitchSource()
@@ -292,6 +292,7 @@ public class LytGetLevelManager : MonoBehaviour
                     if (!j["Succeed"].Value<bool>())
                     {
                         LytSceneUtility.Instance.Toast($"{(ErrorCode)j["ErrorCode"].Value<int>()}");
+                        continue;
                     }
 
                     string link = j["Uri"].Value<string>();
@@ -490,9 +491,9 @@ public class LytGetLevelManager : MonoBehaviour
         }
         rtDetailContent.localPosition = new Vector3(0,0,0);
         commentPageIndex++;
-        if (commentPageIndex > detailCell.level.Ratings.Count/10)
+        if (commentPageIndex > (detailCell.level.Ratings.Count-1)/10)
         {
-            commentPageIndex =detailCell.level.Ratings.Count/10;
+            commentPageIndex =(detailCell.level.Ratings.Count-1)/10;
             return;
         }
         ShowRatings();
