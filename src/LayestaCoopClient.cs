@@ -157,6 +157,7 @@ public class LayestaCoopClient : MonoBehaviour
 
         while (working)
         {
+            TcpClient client = null;
             try
             {
                 if (!listener.Pending())
@@ -167,7 +168,7 @@ public class LayestaCoopClient : MonoBehaviour
 
                 receiving = true;
 
-                TcpClient client = listener.AcceptTcpClient();
+                client = listener.AcceptTcpClient();
                 NetworkStream stream = client.GetStream();
                 BinaryReader reader = new BinaryReader(stream, Encoding.UTF8, true);
                 int fileLength = reader.ReadInt32();
@@ -223,6 +224,7 @@ public class LayestaCoopClient : MonoBehaviour
             catch (Exception e)
             {
                 Debug.LogException(e);
+                client?.Close();
 
                 progress = 0f;
                 receiving = false;

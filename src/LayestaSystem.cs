@@ -189,6 +189,7 @@ public class LayestaSystem : MonoBehaviour
 
     private void OnDestroy()
     {
+        Application.logMessageReceived -= Application_logMessageReceived;
         debugWriter.Close();
     }
 

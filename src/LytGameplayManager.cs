@@ -88,6 +88,7 @@ public class LytGameplayManager : MonoBehaviour
         if (LayestaSystem.Instance.GameplayInfo.Mode == GameplayMode.Twitter)
         {
             LytSceneUtility.Instance.LoadScene("LytMain");
+            return;
         }
 
         GameplayMode = LayestaSystem.Instance.GameplayInfo.Mode;

@@ -133,12 +133,12 @@ public class LytTunerRingShaderController : MonoBehaviour
 
 		while (Timing < Duration)
 		{
-			Theta = Origin + Delta * (Timing / Duration);
+			Theta = Origin - Delta * (Timing / Duration);
 			Timing += Time.deltaTime;
 			yield return null;
 		}
 
-		Theta = Origin + Delta;
+		Theta = Origin - Delta;
 	}
 
 	public IEnumerator SwitchColorMode(int Target)
