@@ -60,6 +60,7 @@ public class LayestaBillboard : MonoBehaviour
         {
             shown = true;
             Debug.Log(web.error);
+            web.Dispose();
             yield break;
         }
 
@@ -88,6 +89,7 @@ public class LayestaBillboard : MonoBehaviour
             {
                 shown = true;
                 Debug.Log(web.error);
+                web.Dispose();
                 yield break;
             }
 
