@@ -14,7 +14,7 @@ namespace Layesta.Model
         public AudioClip Music;
         public Sprite Background;
         /// <summary>
-        /// Chart text (Lnm1 JSON) of each difficulty, in the order of Charts.
+        /// Chart text (JSON of the LnmReadJson shape) of each difficulty, in the order of Charts.
         /// </summary>
         public TextAsset[] ChartFiles = new TextAsset[0];
 

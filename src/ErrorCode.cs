@@ -3,8 +3,6 @@
  * negatives for common errors, then 1xx, 2xx and 3xx for each source, so reordering members never
  * changes a code.
  */
-using Unity.Mathematics;
-
 public enum ErrorCode
 {
     // Common error

@@ -3,7 +3,6 @@
  * Each note holds a byte flag, timing, degree, sizef and an lrstart/lrcnt pair, and BasicTapResult
  * carries a computed percent, rotation, position and scale.
  */
-using Layesta.Chart;
 using Unity.Mathematics;
 
 public struct BasicHold
