@@ -98,7 +98,7 @@ public class LayestaSystem : MonoBehaviour
         }
     }
 
-    public string UserInfoFolderPath
+    public string UserInfoFilePath
     {
         get
         {
@@ -257,16 +257,16 @@ public class LayestaSystem : MonoBehaviour
         {
             return;
         }
-        File.WriteAllText(UserInfoFolderPath, JsonConvert.SerializeObject(UserInfo));
+        File.WriteAllText(UserInfoFilePath, JsonConvert.SerializeObject(UserInfo));
     }
 
     public void LoadUserInfo()
     {
         try
         {
-            if (File.Exists(UserInfoFolderPath))
+            if (File.Exists(UserInfoFilePath))
             {
-                UserInfo = JsonConvert.DeserializeObject<FanmadeServerUserInfo>(File.ReadAllText(UserInfoFolderPath));
+                UserInfo = JsonConvert.DeserializeObject<FanmadeServerUserInfo>(File.ReadAllText(UserInfoFilePath));
                 if (UserInfo == null)
                 {
                     UserInfo = new FanmadeServerUserInfo();

@@ -163,7 +163,7 @@ public class LytLayestaReader
         yield break;
     }
 
-    IEnumerator LoadBytesInfoFile(ObjectWrap<string> path, string entry)
+    IEnumerator LoadBytesIntoFile(ObjectWrap<string> path, string entry)
     {
         ObjectWrap<byte[]> bytes = new ObjectWrap<byte[]>();
         yield return LoadBytes(bytes, entry);
@@ -210,7 +210,7 @@ public class LytLayestaReader
     public IEnumerator LoadAudioClip(ObjectWrap<AudioClip> audioClip)
     {
         ObjectWrap<string> path = new ObjectWrap<string>();
-        yield return LoadBytesInfoFile(path, Application.platform == RuntimePlatform.WindowsEditor ? "music.ogg" : "music.mp3");
+        yield return LoadBytesIntoFile(path, Application.platform == RuntimePlatform.WindowsEditor ? "music.ogg" : "music.mp3");
         if (path.Reference == null)
         {
             yield break;
@@ -231,7 +231,7 @@ public class LytLayestaReader
     IEnumerator LoadAudioClip(ChartContainer chartContainer)
     {
         ObjectWrap<string> path = new ObjectWrap<string>();
-        yield return LoadBytesInfoFile(path, Application.platform == RuntimePlatform.WindowsEditor ? "music.ogg" : "music.mp3");
+        yield return LoadBytesIntoFile(path, Application.platform == RuntimePlatform.WindowsEditor ? "music.ogg" : "music.mp3");
         if (path.Reference == null)
         {
             yield break;

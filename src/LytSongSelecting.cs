@@ -317,19 +317,19 @@ public class LytSongSelecting : MonoBehaviour
                 yield return BGM.DOFade(0, .6f).WaitForCompletion();
                 BGM.Stop();
 
-                if (crt == null)
+                if (currentClip == null)
                 {
-                    crt = prv;
+                    currentClip = previousClip;
                 }
-                BGM.clip = crt;
+                BGM.clip = currentClip;
                 // destroy not builtin song.
-                if (prv != null && prv != crt && !prv.name.Contains("***&&&DoNotDestroy"))
+                if (previousClip != null && previousClip != currentClip && !previousClip.name.Contains("***&&&DoNotDestroy"))
                 {
-                    Destroy(prv);
+                    Destroy(previousClip);
                 }
 
                 BGM.volume = 0f;
-                BGM.time = crt.length / 3;
+                BGM.time = currentClip.length / 3;
                 BGM.Play();
 
                 yield return BGM.DOFade(.5f, .6f).WaitForCompletion();
@@ -338,9 +338,9 @@ public class LytSongSelecting : MonoBehaviour
                 moveAble = true;
             }
 
-            if (crt != null && BGM.isPlaying && !swapAudio && BGM.time > crt.length / 3 + 15)
+            if (currentClip != null && BGM.isPlaying && !swapAudio && BGM.time > currentClip.length / 3 + 15)
             {
-                prv = crt;
+                previousClip = currentClip;
                 swapAudio = true;
             }
 
@@ -348,7 +348,7 @@ public class LytSongSelecting : MonoBehaviour
         }
     }
 
-    private AudioClip prv, crt;
+    private AudioClip previousClip, currentClip;
     private bool swapAudio;
 
     public void SwapBGM(AudioClip clip)
@@ -358,8 +358,8 @@ public class LytSongSelecting : MonoBehaviour
             moveAble = true;
             return;
         }
-        prv = crt;
-        crt = clip;
+        previousClip = currentClip;
+        currentClip = clip;
         swapAudio = true;
     }
 

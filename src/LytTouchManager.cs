@@ -33,7 +33,7 @@ public class LytTouch
         currentTunerPosition = touch.position - LimTunerManager.Instance.CameraManager.CurrentTunerScreenCenter;
         currentTunerAngle = 360 * Mathf.Atan2(currentTunerPosition.y, currentTunerPosition.x) / (2 * Mathf.PI) + 90 - LimTunerManager.Instance.CameraManager.CurrentRotation;
         currentTunerAngle = currentTunerAngle.DegreeClamp();
-        currentTunerRadius = currentTunerPosition.magnitude / LimTunerManager.Instance.CameraManager.CurrentTunerScneenLength * 10;
+        currentTunerRadius = currentTunerPosition.magnitude / LimTunerManager.Instance.CameraManager.CurrentTunerScreenLength * 10;
         var angle2 = touch.deltaTime == 0 ? 0 : 360 * Mathf.Atan2(touch.deltaPosition.y, touch.deltaPosition.x) / (2 * Mathf.PI) + 90 - LimTunerManager.Instance.CameraManager.CurrentRotation;
         angle2 = angle2.DegreeClamp();
         if (Mathf.Abs(Mathf.DeltaAngle(angle2, currentMovingAngle)) > 70)

@@ -120,7 +120,7 @@ namespace Layesta.Chart
         /// </summary>
         public LanotaHoldNote DeepCopy()
         {
-            var _this = new LanotaHoldNote()
+            var copy = new LanotaHoldNote()
             {
                 Type = Type,
                 Time = Time,
@@ -129,18 +129,18 @@ namespace Layesta.Chart
             };
             if (Joints != null)
             {
-                _this.Joints = new List<LanotaJoints>();
+                copy.Joints = new List<LanotaJoints>();
                 foreach (var joint in Joints)
                 {
-                    _this.Joints.Add(joint.DeepCopy());
+                    copy.Joints.Add(joint.DeepCopy());
                 }
             }
-            _this.Degree = Degree;
-            _this.Size = Size;
-            _this.Critical = Critical;
-            _this.Combination = Combination;
-            _this.Bpm = Bpm;
-            return _this;
+            copy.Degree = Degree;
+            copy.Size = Size;
+            copy.Critical = Critical;
+            copy.Combination = Combination;
+            copy.Bpm = Bpm;
+            return copy;
         }
 
         /// <summary>

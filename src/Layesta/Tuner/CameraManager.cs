@@ -21,7 +21,7 @@ namespace Layesta.Tuner
 
         public float CurrentRotation { get; private set; }
         public Vector2 CurrentTunerScreenCenter { get; private set; }
-        public float CurrentTunerScneenLength { get; private set; }
+        public float CurrentTunerScreenLength { get; private set; }
 
         List<LanotaCameraXZ> horizontal = new List<LanotaCameraXZ>();
         List<LanotaCameraY> vertical = new List<LanotaCameraY>();
@@ -72,7 +72,7 @@ namespace Layesta.Tuner
             Vector2 center = TunerCamera.WorldToScreenPoint(Tuner.position);
             Vector2 rim = TunerCamera.WorldToScreenPoint(Tuner.position + TunerCamera.transform.right * 10f);
             CurrentTunerScreenCenter = center;
-            CurrentTunerScneenLength = Vector2.Distance(center, rim);
+            CurrentTunerScreenLength = Vector2.Distance(center, rim);
         }
     }
 }
