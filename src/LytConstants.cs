@@ -5,9 +5,9 @@
 using UnityEngine;
 
 /// <summary>
-/// JudgeFail also widens the tap range test in CalculateTapInRangeJob. CalcAccuracy writes 0.055
-/// and 0.085 as literals, and its falloff span of 0.115 equals JudgeFail minus AccuracyPerfect, so
-/// changing AccuracyFull or AccuracyPerfect alone leaves accuracy scoring as it is.
+/// JudgeFail also widens the tap range test in CalculateTapInRangeJob. CalcAccuracy's falloff span
+/// of 0.115 is written as a literal: it equals JudgeFail minus AccuracyPerfect and does not follow
+/// a change of either.
 /// </summary>
 public class LytConstants
 {

@@ -58,12 +58,12 @@ public class LytJudgeManager : MonoBehaviour
                 else
                 {
                     var delta = Abs(TunerManager.ChartTime - i.Time);
-                    if (delta < 0.06f)
+                    if (delta < LytConstants.JudgePerfect)
                     {
                         i.judgeResult = JudgeResult.Perfect;
                         Perfect(i, TunerManager.ChartTime - i.Time);
                     }
-                    else if (delta < 0.15f)
+                    else if (delta < LytConstants.JudgeGood)
                     {
                         i.judgeResult = JudgeResult.Good;
                         Good(i, TunerManager.ChartTime - i.Time);
@@ -98,11 +98,11 @@ public class LytJudgeManager : MonoBehaviour
                     hold.currentJudgeCount++;
                     LytResultManager.Instance.CalcAccuracy(0);
                 }
-                else if (!hold.OnTouch && TunerManager.ChartTime > hold.NextJudgeTime + 0.2f)
+                else if (!hold.OnTouch && TunerManager.ChartTime > hold.NextJudgeTime + LytConstants.JudgeFail)
                 {
                     Fail(hold);
                     hold.currentJudgeCount++;
-                    LytResultManager.Instance.CalcAccuracy(0.2f);
+                    LytResultManager.Instance.CalcAccuracy(LytConstants.JudgeFail);
                 }
             }
         }
@@ -147,9 +147,9 @@ public class LytJudgeManager : MonoBehaviour
         Combo = 0;
         if (note is not null)
         {
-            FindAvaliableCombo().Play(note.ComboDegree(), Combo, JudgeResult.Fail, 0.2f);
+            FindAvaliableCombo().Play(note.ComboDegree(), Combo, JudgeResult.Fail, LytConstants.JudgeFail);
         }
-        LytResultManager.Instance.CalcScore(JudgeResult.Fail, 0.2f);
+        LytResultManager.Instance.CalcScore(JudgeResult.Fail, LytConstants.JudgeFail);
         ComboText.SetText("{0}", Combo);
     }
     public LytComboManager FindAvaliableCombo()

@@ -140,13 +140,13 @@ public class LytResultManager : MonoBehaviour
     /// <param name="delta">时间差</param>
     public void CalcAccuracy(float delta)
     {
-        if (delta < 0.055f)
+        if (delta < LytConstants.AccuracyFull)
         {
             // Each branch updates a running mean without storing past values: new = (old * count +
             // value) / (count + 1).
             accuracy = (accuracy * accuracyRecorded + 100) / (accuracyRecorded + 1);
         }
-        else if (delta < 0.085f)
+        else if (delta < LytConstants.AccuracyPerfect)
         {
             accuracy = (accuracy * accuracyRecorded + 90) / (accuracyRecorded + 1);
         }
@@ -154,7 +154,7 @@ public class LytResultManager : MonoBehaviour
         {
             // From 0.085 the value falls linearly from 90 and reaches 0 at 0.2, e.g. a delta of
             // 0.1 gives (1 - 0.015 / 0.115) * 90, about 78.26.
-            var deltaAcc = (1 - ((delta - 0.085f) / 0.115f)) * 90;
+            var deltaAcc = (1 - ((delta - LytConstants.AccuracyPerfect) / 0.115f)) * 90;
             accuracy = (accuracy * accuracyRecorded + deltaAcc) / (accuracyRecorded + 1);
         }
         // Average delay uses the same running-mean step, over every delta passed in.

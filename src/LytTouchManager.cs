@@ -53,7 +53,7 @@ public class LytTouch
         distanceDir += touch.deltaPosition;
         velocityDir = durationDir == 0 ? 0 : distanceDir.magnitude / durationDir;
     }
-    public override string ToString() => $"currentTunerPosition = {currentTunerPosition}\ncurrentTunerAngle = {currentTunerAngle}\ncurrentTunerRadius = {currentTunerRadius}\ncurrentVelocity = {currentVelocity}{(currentVelocity > 450 ? "  Flick!" : "")}\ncurrentMovingAngle = {currentMovingAngle}\nduration = {duration}\nphase = {phase}";
+    public override string ToString() => $"currentTunerPosition = {currentTunerPosition}\ncurrentTunerAngle = {currentTunerAngle}\ncurrentTunerRadius = {currentTunerRadius}\ncurrentVelocity = {currentVelocity}{(currentVelocity > LytConstants.JudgeFlickVelocityThreshold ? "  Flick!" : "")}\ncurrentMovingAngle = {currentMovingAngle}\nduration = {duration}\nphase = {phase}";
 }
 public class LytTouchManager : MonoBehaviour
 {
@@ -108,7 +108,7 @@ public class LytTouchManager : MonoBehaviour
             {
                 taps.Add(touch.currentTunerAngle);
             }
-            if (touch.velocityDir > 450 && touch.distanceDir.magnitude > 17.5f)
+            if (touch.velocityDir > LytConstants.JudgeFlickVelocityThreshold && touch.distanceDir.magnitude > 17.5f)
             {
                 if (!touch.judged)
                 {
@@ -132,7 +132,7 @@ public class LytTouchManager : MonoBehaviour
     {
         foreach (var tap in taps)
         {
-            if (Mathf.Abs(Mathf.DeltaAngle(tap, Angle)) < Sizef / 2 + 3)
+            if (Mathf.Abs(Mathf.DeltaAngle(tap, Angle)) < Sizef / 2 + LytConstants.JudgeTapAngleAddition)
             {
                 return true;
             }
@@ -143,7 +143,7 @@ public class LytTouchManager : MonoBehaviour
     {
         foreach (var hold in holds)
         {
-            if (Mathf.Abs(Mathf.DeltaAngle(hold, Angle)) < Sizef / 2 + 10)
+            if (Mathf.Abs(Mathf.DeltaAngle(hold, Angle)) < Sizef / 2 + LytConstants.JudgeHoldAngleAddition)
             {
                 return true;
             }
@@ -155,7 +155,7 @@ public class LytTouchManager : MonoBehaviour
         float flick = float.NaN;
         foreach (var _flick in flickIns)
         {
-            if (Mathf.Abs(Mathf.DeltaAngle(_flick, Angle)) < Sizef / 2 + 15)
+            if (Mathf.Abs(Mathf.DeltaAngle(_flick, Angle)) < Sizef / 2 + LytConstants.JudgeFlickAngleAddition)
             {
                 flick = _flick; break;
             }
@@ -169,7 +169,7 @@ public class LytTouchManager : MonoBehaviour
         float flick = float.NaN;
         foreach (var _flick in flickOuts)
         {
-            if (Mathf.Abs(Mathf.DeltaAngle(_flick, Angle)) < Sizef / 2 + 15)
+            if (Mathf.Abs(Mathf.DeltaAngle(_flick, Angle)) < Sizef / 2 + LytConstants.JudgeFlickAngleAddition)
             {
                 flick = _flick; break;
             }
