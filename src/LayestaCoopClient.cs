@@ -199,7 +199,7 @@ public class LayestaCoopClient : MonoBehaviour
                     }
                     stream.Read(block, 0, blockLength);
                     dataList.AddRange(block);
-                    progress = (float)(1f * i * blockLength / fileLength);
+                    progress = 1f * i * blockLength / fileLength;
                 }
 
                 while (client.Available < leftover) { }

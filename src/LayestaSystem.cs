@@ -175,7 +175,7 @@ public class LayestaSystem : MonoBehaviour
         debugWriter = new StreamWriter(debugFileStream);
         Application.logMessageReceived += Application_logMessageReceived;
 
-        Debug.Log($"Layesta {Version.ToString()}");
+        Debug.Log($"Layesta {Version}");
         DontDestroyOnLoad(gameObject);
 
         SingletonStartBuildSongDatabase();

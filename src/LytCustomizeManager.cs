@@ -52,7 +52,7 @@ public class LytCustomization
         NoteQuality = 2;
 
         // The spectrum, core and border effects start off on Android and on elsewhere.
-        if (Application.platform != RuntimePlatform.IPhonePlayer && Application.platform == RuntimePlatform.Android)
+        if (Application.platform == RuntimePlatform.Android)
         {
             Spectrum = false;
             CoreEffect = false;

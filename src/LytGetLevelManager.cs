@@ -191,7 +191,7 @@ public class LytGetLevelManager : MonoBehaviour
                     url = $"https://layesta.example/layestalevel/list/{levelSource}",
                     method = UnityWebRequest.kHttpVerbGET,
                 };
-                web.SetRequestHeader($"Authorization", $"Bearer {accessToken}");
+                web.SetRequestHeader("Authorization", $"Bearer {accessToken}");
                 yield return web.SendWebRequest();
                 if (web.responseCode == 401)
                 {
@@ -258,7 +258,7 @@ public class LytGetLevelManager : MonoBehaviour
             string coverGuid = cell.level.Guid;
             string coverPath = $"{CoverTempPath}/{coverGuid}.jpg";
             UnityWebRequest web;
-            if (!File.Exists(coverPath) || (File.Exists(coverPath) && new FileInfo(coverPath).Length <= 2048))
+            if (!File.Exists(coverPath) || new FileInfo(coverPath).Length <= 2048)
             {
                 {
                     web = new UnityWebRequest
@@ -267,7 +267,7 @@ public class LytGetLevelManager : MonoBehaviour
                         url = $"https://layesta.example/auth/oss/download/cover/{coverGuid}",
                         method = UnityWebRequest.kHttpVerbGET,
                     };
-                    web.SetRequestHeader($"Authorization", $"Bearer {accessToken}");
+                    web.SetRequestHeader("Authorization", $"Bearer {accessToken}");
                     yield return web.SendWebRequest();
                     if (web.responseCode == 401)
                     {
@@ -427,7 +427,7 @@ public class LytGetLevelManager : MonoBehaviour
                 url = $"https://layesta.example/layestalevel/comment/{detailCell.level.Guid}",
                 method = UnityWebRequest.kHttpVerbGET,
             };
-            web.SetRequestHeader($"Authorization", $"Bearer {accessToken}");
+            web.SetRequestHeader("Authorization", $"Bearer {accessToken}");
             yield return web.SendWebRequest();
             if (!string.IsNullOrWhiteSpace(web.error) || web.responseCode != 200)
             {
@@ -577,12 +577,12 @@ public class LytGetLevelManager : MonoBehaviour
                 LevelGuid = detailCell.level.Guid,
                 Rating = CommentRatingSlider.value / 100
             }))),
-            url = $"https://layesta.example/layestalevel/comment",
+            url = "https://layesta.example/layestalevel/comment",
             method = UnityWebRequest.kHttpVerbPOST
         };
         web.SetRequestHeader("Content-Type", "application/json; charset=utf-8");
         web.SetRequestHeader("Accept", "application/json; charset=utf-8");
-        web.SetRequestHeader($"Authorization", $"Bearer {accessToken}");
+        web.SetRequestHeader("Authorization", $"Bearer {accessToken}");
         yield return web.SendWebRequest();
         if (!string.IsNullOrWhiteSpace(web.error) || web.responseCode != 200)
         {

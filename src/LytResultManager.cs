@@ -128,7 +128,7 @@ public class LytResultManager : MonoBehaviour
                 break;
         }
         totalScoreDouble += deltaScore;
-        totalScore = (int)(totalScoreDouble);
+        totalScore = (int)totalScoreDouble;
         scoreRecorded++;
         Score.SetText(ZString.zstring.Format("{0}", totalScore));
         JudgeSpecialEndings();

@@ -117,7 +117,7 @@ public class LytServerLevelCell : MonoBehaviour
             url = $"https://layesta.example/auth/oss/download/layesta/{level.Guid}",
             method = UnityWebRequest.kHttpVerbGET,
         };
-        web.SetRequestHeader($"Authorization", $"Bearer {LayestaSystem.Instance.UserInfo.AccessToken}");
+        web.SetRequestHeader("Authorization", $"Bearer {LayestaSystem.Instance.UserInfo.AccessToken}");
         yield return web.SendWebRequest();
         if (web.responseCode == 401)
         {

@@ -121,7 +121,7 @@ public class LytSongSelecting : MonoBehaviour
                     }
                     else
                     {
-                        return ((int)a.LoadMethod).CompareTo((int)b.LoadMethod);
+                        return a.LoadMethod.CompareTo(b.LoadMethod);
                     }
                 });
                 break;
